@@ -1,9 +1,4 @@
 using System.Windows.Forms;
-using DotNetLib;
-using ImagerLibrary;
-using LX_Controls;
-using Hcicb;
-using Scope;
 
 namespace LANRITOR
 {

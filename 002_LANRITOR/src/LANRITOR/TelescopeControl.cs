@@ -605,6 +605,35 @@ namespace LANRITOR
             }
 		}
 		
+		/// <summary>
+		/// A press on an arrow starts the slew at the lowest speed and remembers the press point,
+		/// so dragging away from it raises the speed (MouseMove) and the release halts (MouseUp).
+		/// </summary>
+		private void StartSlew(System.Windows.Forms.MouseEventArgs e, Autostar.Direction dir)
+		{
+			clickPnt = new System.Drawing.Point(e.X, e.Y);
+			spdTrk = true;
+			slewSpeed = 0;
+			if(!CheckSlewSpeed(SpdLimLo, dir))
+				this.EnableAllButtons(false);
+		}
+		private void UpButton_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			StartSlew(e, Autostar.Direction.North);
+		}
+		private void DownButton_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			StartSlew(e, Autostar.Direction.South);
+		}
+		private void LeftButton_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			StartSlew(e, Autostar.Direction.West);
+		}
+		private void RightButton_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			StartSlew(e, Autostar.Direction.East);
+		}
+
 		private void UpButton_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			this.spdTrk = false;

@@ -232,6 +232,21 @@ namespace Valvinex.Imaging {
 
 		private ROI pvwROI = null;
 
+		/// <summary>A press starts a box unless the box is locked; moving with the button held stretches it.</summary>
+		public void MainWindowMouseDown(object sender, MouseEventArgs mea) {
+			if (dontTouch)
+				return;
+			bBlocking = true;
+			ptBeg = ptEnd = new Point(mea.X, mea.Y);
+		}
+
+		public void MainWindowMouseMove(object sender, MouseEventArgs mea) {
+			if (bBlocking) {
+				ptEnd = new Point(mea.X, mea.Y);
+				livePictureBox.Invalidate();
+			}
+		}
+
 		public void MainWindowMouseUp(object sender, MouseEventArgs mea) {
 			if (bBlocking) {
 				System.Drawing.Graphics g = livePictureBox.CreateGraphics();
@@ -281,6 +296,20 @@ namespace Valvinex.Imaging {
 			}
 			else if (bBlocking) {
 				g.DrawRectangle(new Pen(Color.Red), Rect(ptBeg, ptEnd));
+			}
+		}
+
+		public void PreviewWindowMouseDown(object sender, MouseEventArgs mea) {
+			if (dontTouch)
+				return;
+			bBlocking = true;
+			ptBeg = ptEnd = new Point(mea.X, mea.Y);
+		}
+
+		public void PreviewWindowMouseMove(object sender, MouseEventArgs mea) {
+			if (bBlocking) {
+				ptEnd = new Point(mea.X, mea.Y);
+				previewWindow.Invalidate();
 			}
 		}
 

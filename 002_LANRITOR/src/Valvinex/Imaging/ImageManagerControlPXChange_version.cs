@@ -507,6 +507,33 @@ namespace Valvinex.Imaging
 			get { return curROI2; }
 		}
 		#region Mouse Handler
+		/// <summary>
+		/// A press starts a box, unless the box is locked. When the telescope panel asked for a
+		/// target (Set Target), the press instead sets the target at that image point.
+		/// </summary>
+		public void MainWindowMouseDown(object sender, MouseEventArgs mea)
+		{
+			if(ScopeControl!=null && ScopeControl.SetTarget)
+			{
+				ScopeControl.SetTargetLocation(UnSclOffX(mea.X), UnSclOffY(mea.Y));
+				ScopeControl.SetTarget = false;
+				return;
+			}
+			if(dontTouch)
+				return;
+			bBlocking = true;
+			ptBeg = ptEnd = new Point(mea.X, mea.Y);
+		}
+
+		public void MainWindowMouseMove(object sender, MouseEventArgs mea)
+		{
+			if(bBlocking)
+			{
+				ptEnd = new Point(mea.X, mea.Y);
+				livePictureBox.Invalidate();
+			}
+		}
+
 		public void MainWindowMouseUp(object sender, MouseEventArgs mea)
 		{
 			if(bBlocking)
@@ -593,6 +620,23 @@ namespace Valvinex.Imaging
 			Graphics g = pea.Graphics;
 		
 			/* Do Nothing */
+		}
+
+		public void PreviewWindowMouseDown(object sender, MouseEventArgs mea)
+		{
+			if(dontTouch)
+				return;
+			bBlocking = true;
+			ptBeg = ptEnd = new Point(mea.X, mea.Y);
+		}
+
+		public void PreviewWindowMouseMove(object sender, MouseEventArgs mea)
+		{
+			if(bBlocking)
+			{
+				ptEnd = new Point(mea.X, mea.Y);
+				previewWindow.Invalidate();
+			}
 		}
 
 		public void PreviewWindowMouseUp(object sender, MouseEventArgs mea)

@@ -1,0 +1,36 @@
+using System;
+using Valvinex.Imager;
+
+namespace Valvinex.Imaging
+{
+	public class Drizzle : IImageProcessable, ITrackRegion
+	{
+		public double Quality { get; set; }
+		public int Settle { get; set; }
+		public string Name { get; set; }
+		public double Scale { get; set; }
+		public double MosaicScale { get; set; }
+		public double PixFrac { get; set; }
+		public Centroid Cent { get; set; }
+		public ROI Roi { get; set; }
+		public Centroid Cent2 { get; set; }
+		public ROI Roi2 { get; set; }
+		public int ImageCount { get; private set; }
+		public int IQual { get; private set; }
+
+		public event RedisplayImageHandler OnRedisplay;
+		public event ProcessingCompleteHandler OnProcessComplete;
+		public event AImager.StatusHandler OnStatus;
+		public ValvinexImage LastImage { get; private set; }
+
+		public int InitProcess()
+		{
+			throw new NotImplementedException("File imager and the processing chain: align and combine, filters, drizzle, saving");
+		}
+
+		public void ProcessImage(ref ValvinexImage image, ROI roi)
+		{
+			throw new NotImplementedException("File imager and the processing chain: align and combine, filters, drizzle, saving");
+		}
+	}
+}
