@@ -295,6 +295,12 @@ namespace Valvinex.Controls
         /// </summary>
         private void autoGuide_OnRedisplay(object source, ImageEventArgs e)
         {
+            // The guider raises it on the frame thread, so it is re-posted to the UI thread.
+            if(calStatus.InvokeRequired)
+            {
+                calStatus.BeginInvoke(new RedisplayImageHandler(autoGuide_OnRedisplay), new object[]{source, e});
+                return;
+            }
             calStatus.Text = "Calibrated";
         }
 

@@ -910,6 +910,12 @@ namespace LANRITOR
 		private void autoTracker_OnRedisplay(object source, Valvinex.Imager.ImageEventArgs e)
 		{
 			// Each redisplay refreshes the button text from the autoguider's calibration state.
+			// The autoguider raises it on the frame thread, so it is re-posted to the UI thread.
+			if(calButton.InvokeRequired)
+			{
+				calButton.BeginInvoke(new RedisplayImageHandler(autoTracker_OnRedisplay), new object[]{source, e});
+				return;
+			}
 			if(autoTracker.Calibrated)
 				this.calButton.Text = "No Cal";
 			else 
