@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Valvinex;
+using Valvinex.Controls;
+using Valvinex.Imager;
+using Valvinex.Imaging;
+using Xunit;
+
+namespace LANRITOR.Tests
+{
+	public class CameraTests : IDisposable
+	{
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "cam-" + Guid.NewGuid().ToString("N"));
+		private readonly string oldDarkDir, oldImageDir;
+
+		public CameraTests()
+		{
+			Directory.CreateDirectory(dir);
+			UserSettings s = new UserSettings();
+			oldDarkDir = s.DarkDir;
+			oldImageDir = s.ImageDir;
+			s.DarkDir = s.ImageDir = dir;
+		}
+
+		public void Dispose()
+		{
+			UserSettings s = new UserSettings();
+			s.DarkDir = oldDarkDir;
+			s.ImageDir = oldImageDir;
+			Directory.Delete(dir, true);
+		}
+
+		/// <summary>Runs a process on a live stand-in camera's frames, as the manager does, until it completes.</summary>
+		private static void RunLive(AImager cam, IImageProcessable proc, int timeoutSec)
+		{
+			ManualResetEvent complete = new ManualResetEvent(false);
+			proc.OnProcessComplete += delegate { complete.Set(); };
+			cam.OnNewImage += (o, e) =>
+			{
+				ValvinexImage image = e.theImage;
+				proc.ProcessImage(ref image, null);
+			};
+			Assert.Equal(0, proc.InitProcess());
+			cam.BeginImaging(true);
+			bool done = complete.WaitOne(timeoutSec * 1000);
+			cam.AbortImaging();
+			Assert.True(done, "the process did not complete");
+		}
+
+		private static double Median(string file)
+		{
+			float[] v = (float[])new ValvinexImage(file).Planes[0].Clone();
+			Array.Sort(v);
+			return v[v.Length / 2];
+		}
+
+		[Fact]
+		public void ClockDisplayStepsBySqrtTwoAndTakeDarksStepsByHalfWithinLimits()
+		{
+			using (ClockDisplay cd = new ClockDisplay())
+			{
+				cd.ExpTime = 1;
+				cd.UpButton();
+				Assert.Equal(Math.Sqrt(2), cd.ExpTime, 3);
+				cd.MaxExp = 1.9;
+				cd.UpButton();
+				Assert.Equal(1.9, cd.ExpTime, 3);
+				cd.MinExp = 1.5;
+				cd.DownButton();
+				Assert.Equal(1.5, cd.ExpTime, 3);
+			}
+			ExposureInc inc = new ExposureInc();
+			inc.IncVal = 0.5;
+			inc.MinExp = 1;
+			Assert.Equal(2.0, inc.incExp(1.5), 6);
+			Assert.Equal(1.0, inc.decExp(1.2), 6);
+		}
+
+		[Fact]
+		public void TakeDarksSavesOneAverageAtEachStepReplacingTheOldDarkOfThatStep()
+		{
+			ValvinexImage bright = new ValvinexImage(CameraStandIn.FrameWidth, CameraStandIn.FrameHeight, 1, 65535);
+			for (int i = 0; i < bright.Planes[0].Length; i++)
+				bright.Planes[0][i] = 5000;
+			bright.SaveToFile(AImager.DarkFrameFile(0.7), ValvinexImage.FileType.float32);
+			bright.SaveToFile(AImager.DarkFrameFile(9), ValvinexImage.FileType.float32);
+
+			DSI cam = new DSI();
+			TakeDarks td = new TakeDarks(cam);
+			td.FirstExp = 0.2;
+			td.LastExp = 1.3;
+			td.NumPerExp = 2;
+			td.DeleteExisting = false;
+			RunLive(cam, td, 30);
+
+			string[] expected = { AImager.DarkFrameFile(0.2), AImager.DarkFrameFile(0.7), AImager.DarkFrameFile(1.2), AImager.DarkFrameFile(9) };
+			Assert.Equal(expected.OrderBy(f => f), Directory.GetFiles(dir, "Dark_*").OrderBy(f => f));
+			// Bias 100 plus (sky 40 + dark about 4) e-/s at 2 e-/count: the old 0.7 s dark was not
+			// subtracted from the new one.
+			Assert.InRange(Median(expected[0]), 100 + 22 * 0.2 - 1.5, 100 + 22 * 0.2 + 1.5);
+			Assert.InRange(Median(expected[1]), 100 + 22 * 0.7 - 1.5, 100 + 22 * 0.7 + 1.5);
+			Assert.InRange(Median(expected[2]), 100 + 22 * 1.2 - 1.5, 100 + 22 * 1.2 + 1.5);
+		}
+
+		[Fact]
+		public void PhotonXferReportsTheCameraGainEvenWhereADarkExists()
+		{
+			// A dark frame at one of the test's exposures would be subtracted from its frames.
+			ValvinexImage bias = new ValvinexImage(CameraStandIn.FrameWidth, CameraStandIn.FrameHeight, 1, 65535);
+			for (int i = 0; i < bias.Planes[0].Length; i++)
+				bias.Planes[0][i] = 100;
+			bias.SaveToFile(AImager.DarkFrameFile(0.6), ValvinexImage.FileType.float32);
+
+			CMos cam = new CMos();
+			PhotonXfer px = new PhotonXfer(cam);
+			px.ExpCnt = 5;
+			px.LastExp = 1;
+			string status = "";
+			px.OnStatus += s => status = s;
+			RunLive(cam, px, 30);
+
+			Match m = Regex.Match(status, @"Gain ([0-9.]+) e-/count, read noise ([0-9.]+) e-");
+			Assert.True(m.Success, status);
+			Assert.InRange(double.Parse(m.Groups[1].Value), 1.5 * 0.93, 1.5 * 1.07);
+			Assert.InRange(double.Parse(m.Groups[2].Value), 6.0, 10.0);
+		}
+	}
+}
