@@ -165,7 +165,7 @@ namespace Valvinex
 
 		public int TelescopeSize
 		{
-			get { return GetInt("TelescopeSize", 8); }
+			get { return GetInt("TelescopeSize", 200); }
 			set { SetInt("TelescopeSize", value); }
 		}
 
