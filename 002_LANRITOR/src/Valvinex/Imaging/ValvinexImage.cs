@@ -129,9 +129,12 @@ namespace Valvinex.Imaging
 			set { if (gamma != value) { gamma = value; bitmapStale = true; } }
 		}
 
-		/// <summary>Stored with the image; the histogram display works out the stretch from them.</summary>
-		public bool AutoStretch { get; set; }
-		public int AutoStretchVal { get; set; }
+		/// <summary>
+		/// Stored with the image; the histogram display works out the stretch from them. They start
+		/// as its panel does (Auto Contrast on, level 1): its level box takes only 1 to 10.
+		/// </summary>
+		public bool AutoStretch { get; set; } = true;
+		public int AutoStretchVal { get; set; } = 1;
 
 		/// <summary>The luminance of each pixel: the plane itself for a monochrome image.</summary>
 		public float[] Luminance()
@@ -145,7 +148,7 @@ namespace Valvinex.Imaging
 		}
 
 		/// <summary>
-		/// The pixels as a 24-bit bitmap with the display stretch applied. A change of stretch
+		/// The pixels as a 24-bit colour bitmap with the display stretch applied. A change of stretch
 		/// gives a new bitmap, so one already shown is left as it was.
 		/// </summary>
 		public Bitmap TheBitmap
@@ -166,14 +169,15 @@ namespace Valvinex.Imaging
 		}
 
 		/// <summary>
-		/// Renders into bmp, making a new 24-bit bitmap when it is null or of another size. Values
-		/// at or below LoStretch are black, at or above HiStretch white, and those between follow
-		/// the curve (v - lo) / (hi - lo) raised to 1 / Gamma.
+		/// Renders into bmp, making a new bitmap when it is null or of another size. Values at or
+		/// below LoStretch are black, at or above HiStretch white, and those between follow the
+		/// curve (v - lo) / (hi - lo) raised to 1 / Gamma. The bitmap holds 24-bit colour in 32-bit
+		/// pixels: Mono's picture boxes draw nothing of a Format24bppRgb bitmap drawn unscaled.
 		/// </summary>
 		public void ConvToBitmap(ref Bitmap bmp)
 		{
-			if (bmp == null || bmp.Width != width || bmp.Height != height || bmp.PixelFormat != PixelFormat.Format24bppRgb)
-				bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+			if (bmp == null || bmp.Width != width || bmp.Height != height || bmp.PixelFormat != PixelFormat.Format32bppRgb)
+				bmp = new Bitmap(width, height, PixelFormat.Format32bppRgb);
 			int top = Math.Max(Math.Max(maxIntensity, hiStretch), 1);
 			byte[] lut = new byte[top + 1];
 			double span = hiStretch - loStretch;
@@ -185,15 +189,16 @@ namespace Valvinex.Imaging
 				else lut[v] = (byte)Math.Round(255.0 * Math.Pow((v - loStretch) / span, invGamma));
 			}
 			float[] r = Planes[0], g = Planes[Planes.Length == 3 ? 1 : 0], b = Planes[Planes.Length == 3 ? 2 : 0];
-			BitmapData bd = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
-			byte[] row = new byte[width * 3];
+			BitmapData bd = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
+			byte[] row = new byte[width * 4];
 			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0, i = y * width; x < width; x++, i++)
 				{
-					row[x * 3] = lut[Index(b[i], top)];
-					row[x * 3 + 1] = lut[Index(g[i], top)];
-					row[x * 3 + 2] = lut[Index(r[i], top)];
+					row[x * 4] = lut[Index(b[i], top)];
+					row[x * 4 + 1] = lut[Index(g[i], top)];
+					row[x * 4 + 2] = lut[Index(r[i], top)];
+					row[x * 4 + 3] = 255;
 				}
 				System.Runtime.InteropServices.Marshal.Copy(row, 0, new IntPtr(bd.Scan0.ToInt64() + (long)y * bd.Stride), row.Length);
 			}
@@ -362,7 +367,9 @@ namespace Valvinex.Imaging
 						img.Planes[p][i] = v;
 						if (v > top) top = v;
 					}
-				if (!double.IsNaN(datamax))
+				// DATAMAX gives the range when it is one this class can hold and the data keep to it
+				// (a float image of 0 to 1 often says 1, and is scaled below instead).
+				if (datamax >= 255 && datamax <= 65535 && top <= datamax)
 					img.MaxIntensity = (int)Math.Round(datamax);
 				else if (bitpix == 8)
 					img.MaxIntensity = 255;
