@@ -14,12 +14,10 @@ namespace Valvinex.Imaging
 		{
 			this.imageWidth = Math.Max(imageWidth, 1);
 			this.imageHeight = Math.Max(imageHeight, 1);
-			left = Clamp(Math.Min(left, right), 0, this.imageWidth - 1);
-			top = Clamp(Math.Min(top, bottom), 0, this.imageHeight - 1);
-			xMin = left;
-			yMin = top;
-			xSize = Clamp(Math.Max(left, right) - left, 1, this.imageWidth - left);
-			ySize = Clamp(Math.Max(top, bottom) - top, 1, this.imageHeight - top);
+			xMin = Clamp(Math.Min(left, right), 0, this.imageWidth - 1);
+			yMin = Clamp(Math.Min(top, bottom), 0, this.imageHeight - 1);
+			xSize = Clamp(Math.Max(left, right) - xMin, 1, this.imageWidth - xMin);
+			ySize = Clamp(Math.Max(top, bottom) - yMin, 1, this.imageHeight - yMin);
 		}
 
 		private static int Clamp(int v, int lo, int hi)

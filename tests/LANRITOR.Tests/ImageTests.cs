@@ -1,0 +1,128 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Valvinex;
+using Valvinex.Imaging;
+using Xunit;
+
+namespace LANRITOR.Tests
+{
+	public class ImageTests
+	{
+		private static ValvinexImage Ramp(int planes, int max)
+		{
+			ValvinexImage image = new ValvinexImage(6, 4, planes, max);
+			for (int p = 0; p < planes; p++)
+				for (int i = 0; i < 24; i++)
+					image.Planes[p][i] = (i * 37 + p * 101) % (max + 1);
+			return image;
+		}
+
+		/// <summary>
+		/// File > Save as a user does it: the image is stored under a tab's name, the type comes
+		/// from Save Proc... (the settings) and the manager writes into the settings' image folder;
+		/// File > Open then reads each file back.
+		/// </summary>
+		[Fact]
+		public void SavedFilesOpenAgainWithTheSamePixels()
+		{
+			UserSettings settings = new UserSettings();
+			string oldDir = settings.ImageDir;
+			ValvinexImage.FileType oldType = settings.FileType;
+			string tmp = Path.Combine(Path.GetTempPath(), "img-" + Guid.NewGuid().ToString("N"));
+			string dir = Path.Combine(tmp, "saved");
+			Directory.CreateDirectory(dir);
+			try
+			{
+				settings.ImageDir = dir;
+				ValvinexImage colour = Ramp(3, 255), mono = Ramp(1, 65535);
+				colour.Planes[1][5] = 12.25f;
+				ImageManagerControl man = new ImageManagerControl();
+				man.Images = new Crownwood.DotNetMagic.Controls.TabControl();
+				man.CreateImageTab("col", colour);
+				man.CreateImageTab("mono", mono);
+				// The path the manager saves to; the same string opens it, with or without MONO_IOMAP.
+				Func<string, string> saved = name => dir + "\\" + name + ".fit";
+
+				settings.FileType = ValvinexImage.FileType.PNG;
+				man.SaveImage("col");
+				ValvinexImage png = new ValvinexImage(dir + "\\col.png");
+				Assert.Equal(3, png.Planes.Length);
+				Assert.Equal(255, png.MaxIntensity);
+				Assert.Equal(new float[] { 74, 12, 202 }, new[] { png.Planes[0][2], png.Planes[1][5], png.Planes[2][0] });
+
+				settings.FileType = ValvinexImage.FileType.float32;
+				man.SaveImage("col");
+				string[] colours = { "col_R", "col_G", "col_B" };
+				for (int p = 0; p < 3; p++)
+				{
+					ValvinexImage plane = new ValvinexImage(saved(colours[p]));
+					Assert.Single(plane.Planes);
+					Assert.Equal(colour.Planes[p], plane.Planes[0]);
+					Assert.Equal(255, plane.MaxIntensity);
+				}
+
+				settings.FileType = ValvinexImage.FileType.gray32;
+				man.SaveImage("col");
+				Assert.Equal(colour.Luminance(), new ValvinexImage(saved("col")).Planes[0]);
+
+				settings.FileType = ValvinexImage.FileType.int16;
+				man.SaveImage("mono");
+				ValvinexImage back = new ValvinexImage(saved("mono"));
+				Assert.Equal(mono.Planes[0], back.Planes[0]);
+				Assert.Equal(65535, back.MaxIntensity);
+				Assert.Equal(new[] { 6, 4 }, new[] { back.Width, back.Height });
+			}
+			finally
+			{
+				settings.ImageDir = oldDir;
+				settings.FileType = oldType;
+				Directory.Delete(tmp, true);
+			}
+		}
+
+		[Fact]
+		public void TheBitmapFollowsTheStretchAndGamma()
+		{
+			ValvinexImage image = new ValvinexImage(5, 1, 1, 255);
+			float[] values = { 0, 50, 100, 150, 200 };
+			values.CopyTo(image.Planes[0], 0);
+			Func<int, int> shown = x => image.TheBitmap.GetPixel(x, 0).G;
+
+			Assert.Equal(new[] { 0, 50, 100, 150, 200 }, new[] { shown(0), shown(1), shown(2), shown(3), shown(4) });
+			Bitmap before = image.TheBitmap;
+			image.LoStretch = 50;
+			image.HiStretch = 150;
+			Assert.NotSame(before, image.TheBitmap);
+			Assert.Equal(new[] { 0, 0, 128, 255, 255 }, new[] { shown(0), shown(1), shown(2), shown(3), shown(4) });
+			image.Gamma = 2.0;
+			// Halfway up the stretch, a gamma of 2 shows 255 * sqrt(0.5).
+			Assert.Equal(180, shown(2));
+			Assert.Equal(255, shown(3));
+		}
+
+		[Fact]
+		public void UnreadableFilesThrow()
+		{
+			string tmp = Path.Combine(Path.GetTempPath(), "img-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(tmp);
+			try
+			{
+				File.WriteAllText(Path.Combine(tmp, "notes.png"), "not a picture");
+				File.WriteAllText(Path.Combine(tmp, "notes.fit"), "SIMPLE  = F");
+				// A FITS file cut short inside its data.
+				Ramp(1, 65535).SaveToFile(Path.Combine(tmp, "whole.fit"), ValvinexImage.FileType.int16);
+				byte[] whole = File.ReadAllBytes(Path.Combine(tmp, "whole.fit"));
+				Array.Resize(ref whole, 2880 + 20);
+				File.WriteAllBytes(Path.Combine(tmp, "cut.fit"), whole);
+
+				foreach (string name in new[] { "notes.png", "notes.fit", "cut.fit", "missing.fit" })
+					Assert.ThrowsAny<Exception>(() => new ValvinexImage(Path.Combine(tmp, name)));
+			}
+			finally
+			{
+				Directory.Delete(tmp, true);
+			}
+		}
+	}
+}
