@@ -72,7 +72,7 @@ namespace Valvinex.Imaging
 			if(!TheScope.Connected)
 				TheScope.Connect("COM" + SerPortNum, ClientType.Serial, new UserSettings().ScopePort);
 			if(TheScope.Connected)
-				Status(string.Format("{0}\nver:{1}\n{2}", TheScope.ProdStr, TheScope.VerStr, TheScope.DoesGuide ? "Can Autoguide" : "Autotrack Only"));
+				Status(string.Format("{0} ver:{1}, {2}", TheScope.ProdStr, TheScope.VerStr, TheScope.DoesGuide ? "Can Autoguide" : "Autotrack Only"));
 			else
 				Status("Scope NOT Connected on COM" + SerPortNum);
 		}
