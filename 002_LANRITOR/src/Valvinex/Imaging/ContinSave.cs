@@ -104,18 +104,22 @@ namespace Valvinex.Imaging
 					break;
 				case UserSettings.SaveOpType.TimeLapse:
 				case UserSettings.SaveOpType.Webcast:
-					// A frame is saved at the end of each frame time, then every frame plus wait
-					// time; a time-lapse stops after its total time unless that is 0 (manual stop).
+					// A frame is saved at the end of the frame time and then once every frame plus
+					// wait time; a time-lapse makes total / (frame + wait) of them, or runs on when
+					// its total is 0 (manual stop).
 					DateTime now = DateTime.Now;
 					if (start == DateTime.MinValue)
 						start = now;
 					double secs = (now - start).TotalSeconds;
-					double due = frameSecs + slot * periodSecs;
-					if (secs < due)
+					if (secs < frameSecs)
 						break;
-					if (mode == UserSettings.SaveOpType.TimeLapse && totalSecs > 0 && secs > totalSecs)
+					int k = periodSecs > 0 ? (int)Math.Floor((secs - frameSecs) / periodSecs) : slot;
+					if (k < slot)
 						break;
-					slot = periodSecs > 0 ? (int)Math.Floor((secs - frameSecs) / periodSecs) + 1 : slot + 1;
+					if (mode == UserSettings.SaveOpType.TimeLapse && totalSecs > 0
+						&& (periodSecs > 0 ? (k + 1) * periodSecs > totalSecs : secs > totalSecs))
+						break;
+					slot = k + 1;
 					Save(image, mode == UserSettings.SaveOpType.TimeLapse);
 					break;
 			}
