@@ -71,14 +71,13 @@ namespace Valvinex.Imaging
 				image = null;
 				return;
 			}
-			Centroid c = ShftAndComb.Locate(image, Cent, Roi, true);
-			double x = c.XCentroid, y = c.YCentroid, angle = 0;
-			IQual = ShftAndComb.Rate(c.Quality, ref bestQual);
-			bool derotate = Roi2 != null;
-			if (derotate)
+			double x, y, angle = 0;
+			IQual = ShftAndComb.Rate(ShftAndComb.Locate(image, Cent, Roi, true, out x, out y), ref bestQual);
+			if (Roi2 != null)
 			{
-				Centroid c2 = ShftAndComb.Locate(image, Cent2, Roi2, true);
-				angle = Math.Atan2(c2.YCentroid - y, c2.XCentroid - x);
+				double x2, y2;
+				ShftAndComb.Locate(image, Cent2, Roi2, true, out x2, out y2);
+				angle = Math.Atan2(y2 - y, x2 - x);
 			}
 			if (!haveRef)
 			{

@@ -61,19 +61,19 @@ namespace Valvinex.Imaging
 		{
 			if (image == null)
 				return;
-			Centroid c = Locate(image, Cent, Roi, Track);
-			IQual = Rate(c.Quality, ref bestQual);
+			double x, y;
+			IQual = Rate(Locate(image, Cent, Roi, Track, out x, out y), ref bestQual);
 			if (!haveRef)
 			{
-				refX = c.XCentroid;
-				refY = c.YCentroid;
+				refX = x;
+				refY = y;
 				haveRef = true;
 			}
 			if (SettleCnt > 0)
 				SettleCnt--;
 			else if (!EvalOnly)
 			{
-				if (IQual >= Quality && Add(image, refX - c.XCentroid, refY - c.YCentroid))
+				if (IQual >= Quality && Add(image, refX - x, refY - y))
 					image = Average(image);
 				else
 					image = null;
@@ -85,11 +85,11 @@ namespace Valvinex.Imaging
 		}
 
 		/// <summary>
-		/// Finds the object: the centroid of the box, which with track is moved onto the object
-		/// (a few times, as the box cuts off the side the object has moved to), or of the whole
-		/// frame above its background when there is no box.
+		/// Finds the object and returns its quality: the centroid of the box, which with track is
+		/// moved onto the object (a few times, as the box cuts off the side the object has moved
+		/// to), or without a box the whole frame's brightness centroid above its background.
 		/// </summary>
-		internal static Centroid Locate(ValvinexImage image, Centroid cent, ROI roi, bool track)
+		internal static int Locate(ValvinexImage image, Centroid cent, ROI roi, bool track, out double x, out double y)
 		{
 			if (cent == null)
 				cent = new Centroid();
@@ -102,7 +102,50 @@ namespace Valvinex.Imaging
 				roi.MoveTo((int)Math.Round(cent.XCentroid), (int)Math.Round(cent.YCentroid));
 				cent.ProcessImage(ref image, roi);
 			}
-			return cent;
+			x = cent.XCentroid;
+			y = cent.YCentroid;
+			if (roi == null)
+				FrameCentroid(image, ref x, ref y);
+			return cent.Quality;
+		}
+
+		/// <summary>
+		/// The brightness centroid of everything a fixed step (five times the noise) above the
+		/// background. Centroid's cut at a share of the peak moves the weight between stars as
+		/// a star's peak falls on or between pixels; a cut at a fixed level keeps it. Leaves x, y
+		/// when nothing stands out.
+		/// </summary>
+		private static void FrameCentroid(ValvinexImage image, ref double x, ref double y)
+		{
+			float[] lum = image.Luminance();
+			double bg = 0, sd = double.MaxValue;
+			for (int pass = 0; pass < 3; pass++)
+			{
+				// Background and noise, leaving out what stands above the last estimate.
+				double sum = 0, sum2 = 0, limit = bg + 3 * sd;
+				int n = 0;
+				foreach (float v in lum)
+					if (v <= limit)
+					{
+						sum += v; sum2 += (double)v * v; n++;
+					}
+				if (n == 0)
+					return;
+				bg = sum / n;
+				sd = Math.Sqrt(Math.Max(sum2 / n - bg * bg, 0));
+			}
+			double level = bg + 5 * Math.Max(sd, 0.5), sw = 0, sx = 0, sy = 0;
+			for (int i = 0; i < lum.Length; i++)
+				if (lum[i] > level)
+				{
+					double w = lum[i] - level;
+					sw += w; sx += w * (i % image.Width); sy += w * (i / image.Width);
+				}
+			if (sw > 0)
+			{
+				x = sx / sw;
+				y = sy / sw;
+			}
 		}
 
 		/// <summary>The quality as a percent of the best seen so far, which it may raise.</summary>
