@@ -124,8 +124,8 @@ namespace LANRITOR.Tests
 
 			Match m = Regex.Match(status, @"Gain ([0-9.]+) e-/count, read noise ([0-9.]+) e-");
 			Assert.True(m.Success, status);
-			Assert.InRange(double.Parse(m.Groups[1].Value), 1.5 * 0.93, 1.5 * 1.07);
-			Assert.InRange(double.Parse(m.Groups[2].Value), 6.0, 10.0);
+			Assert.InRange(double.Parse(m.Groups[1].Value), 1.5 * 0.96, 1.5 * 1.04);
+			Assert.InRange(double.Parse(m.Groups[2].Value), 7.0, 9.0);
 		}
 	}
 }

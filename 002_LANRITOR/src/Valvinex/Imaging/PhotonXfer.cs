@@ -74,10 +74,12 @@ namespace Valvinex.Imaging
 				return;
 			}
 			float[] a = first.Luminance(), b = image.Luminance();
+			// Pixels off the flat level (stars, hot pixels) are left out of the noise too.
+			bool[] flat = new bool[a.Length];
 			double mean, var;
-			ClippedStats(a, b, 1, out mean, out var);
+			ClippedStats(a, b, 1, flat, out mean, out var);
 			level[step] = mean / 2;
-			ClippedStats(a, b, -1, out mean, out var);
+			ClippedStats(a, b, -1, flat, out mean, out var);
 			variance[step] = var / 2;
 			Status(String.Format("Pair {0}/{1}: {2:0.0###} s level {3:F1} variance {4:F1}",
 				step + 1, exps.Length, exps[step], level[step], variance[step]));
@@ -107,11 +109,12 @@ namespace Valvinex.Imaging
 		}
 
 		/// <summary>
-		/// Mean and variance of a + sign * b over the pixels, leaving out those more than four
-		/// standard deviations off (stars, hot pixels), which are not the flat signal measured.
+		/// Mean and variance of a + sign * b over the pixels marked in use (all when none is),
+		/// leaving out those more than four standard deviations off; marks the pixels it kept.
 		/// </summary>
-		private static void ClippedStats(float[] a, float[] b, int sign, out double mean, out double var)
+		private static void ClippedStats(float[] a, float[] b, int sign, bool[] use, out double mean, out double var)
 		{
+			bool any = Array.IndexOf(use, true) >= 0;
 			mean = 0;
 			var = double.MaxValue;
 			for (int pass = 0; pass < 5; pass++)
@@ -120,6 +123,8 @@ namespace Valvinex.Imaging
 				int n = 0;
 				for (int i = 0; i < a.Length; i++)
 				{
+					if (any && !use[i])
+						continue;
 					double d = a[i] + sign * b[i] - mean;
 					if (pass == 0 || d * d <= limit)
 					{
@@ -132,6 +137,12 @@ namespace Valvinex.Imaging
 				var = s2 / n - m * m;
 				mean += m;
 			}
+			if (!any)
+				for (int i = 0; i < a.Length; i++)
+				{
+					double d = a[i] + sign * b[i] - mean;
+					use[i] = d * d <= 16 * var;
+				}
 		}
 
 		/// <summary>Least-squares line y = a + b x.</summary>
