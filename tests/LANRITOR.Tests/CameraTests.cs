@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using Valvinex;
 using Valvinex.Controls;
 using Valvinex.Imager;
@@ -126,6 +128,98 @@ namespace LANRITOR.Tests
 			Assert.True(m.Success, status);
 			Assert.InRange(double.Parse(m.Groups[1].Value), 1.5 * 0.96, 1.5 * 1.04);
 			Assert.InRange(double.Parse(m.Groups[2].Value), 7.0, 9.0);
+		}
+
+		private class Scope : IScopeTracking
+		{
+			public string SelectedImagerName { get; set; }
+			public event LockTrackRegion OnLockTrackRegion;
+			public void SetTargetLocation(double x, double y) { }
+			public void Lock(bool lockit) { OnLockTrackRegion(lockit); }
+		}
+
+		/// <summary>Calls the panel from another thread, as remote access does, while this thread pumps its messages.</summary>
+		private static RemAccess.Status Remote(Func<RemAccess.Status> call)
+		{
+			Task<RemAccess.Status> t = Task.Run(call);
+			while (!t.IsCompleted)
+				Application.DoEvents();
+			return t.Result;
+		}
+
+		private static void PumpUntil(Func<bool> done, int timeoutSec)
+		{
+			DateTime end = DateTime.Now.AddSeconds(timeoutSec);
+			while (!done() && DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			Assert.True(done(), "timed out");
+		}
+
+		[Fact]
+		public void RemoteStartTakesLongExposuresThroughDeepSkySavingRawFramesThenStopGoesLive()
+		{
+			UserSettings settings = new UserSettings();
+			UserSettings.SaveOpType oldSave = settings.SaveType;
+			ValvinexImage.FileType oldType = settings.FileType;
+			settings.SaveType = UserSettings.SaveOpType.SaveRawImages;
+			settings.FileType = ValvinexImage.FileType.float32;
+			DSI cam = new DSI();
+			try
+			{
+				using (Form form = new Form())
+				{
+					cam.InitImager(cam.ImagerList()[0]);
+					cam.Name = "Cam";
+					ImageManagerControl mgr = new ImageManagerControl();
+					mgr.Name = cam.Name;
+					ImagerControl ctl = new ImagerControl();
+					Scope scope = new Scope { SelectedImagerName = cam.Name };
+					ctl.TheImager = cam;
+					ctl.TheManager = mgr;
+					ctl.ScopeTrack = scope;
+					mgr.TheImager = cam;
+					Crownwood.DotNetMagic.Controls.TabControl tabs = new Crownwood.DotNetMagic.Controls.TabControl();
+					tabs.Top = 130;
+					tabs.Size = new System.Drawing.Size(800, 560);
+					form.Controls.Add(tabs);
+					mgr.Images = tabs;
+					form.Controls.Add(ctl);
+					form.Show();
+					ComboBox process = Priv.Get<ComboBox>(ctl, "ImageProcessComboBox");
+					process.SelectedItem = process.Items.Cast<object>().First(o => o.ToString() == "Deep Sky");
+					PumpUntil(() => cam.Live && cam.CurrentImage != null, 10);
+
+					scope.Lock(true);
+					Assert.True(mgr.dontTouch);
+					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.LongExp(0.4)));
+					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.LongExpEnable(true)));
+					int frames = 0;
+					cam.OnNewImage += (o, e) => frames++;
+					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.Start()));
+					Assert.Equal(RemAccess.Status.Error, Remote(() => ctl.LiveExp(1)));
+					PumpUntil(() => Directory.GetFiles(dir, "Deep Sky*.fit").Length >= 3, 20);
+					Assert.False(cam.Live);
+					Assert.Equal(0.4, cam.Exposure);
+
+					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.Stop()));
+					Assert.True(mgr.dontTouch);
+					int taken = frames;
+					PumpUntil(() => cam.Live && frames > taken + 2, 10);
+					Assert.Equal(0.1, cam.Exposure);
+					Assert.True(File.Exists(Path.Combine(dir, "Deep Sky001.fit")));
+					scope.Lock(false);
+					Assert.False(mgr.dontTouch);
+				}
+			}
+			finally
+			{
+				cam.Dispose();
+				settings.SaveType = oldSave;
+				settings.FileType = oldType;
+			}
 		}
 	}
 }
