@@ -164,6 +164,8 @@ namespace LANRITOR.Tests
 			UserSettings settings = new UserSettings();
 			UserSettings.SaveOpType oldSave = settings.SaveType;
 			ValvinexImage.FileType oldType = settings.FileType;
+			string oldName = settings.ObjectName;
+			int oldSel = settings.ObjectSel;
 			settings.SaveType = UserSettings.SaveOpType.SaveRawImages;
 			settings.FileType = ValvinexImage.FileType.float32;
 			DSI cam = new DSI();
@@ -190,6 +192,7 @@ namespace LANRITOR.Tests
 					form.Show();
 					ComboBox process = Priv.Get<ComboBox>(ctl, "ImageProcessComboBox");
 					process.SelectedItem = process.Items.Cast<object>().First(o => o.ToString() == "Deep Sky");
+					Priv.Get<TextBox>(ctl, "ObjNameTextBox").Text = "M31";
 					PumpUntil(() => cam.Live && cam.CurrentImage != null, 10);
 
 					scope.Lock(true);
@@ -200,7 +203,7 @@ namespace LANRITOR.Tests
 					cam.OnNewImage += (o, e) => frames++;
 					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.Start()));
 					Assert.Equal(RemAccess.Status.Error, Remote(() => ctl.LiveExp(1)));
-					PumpUntil(() => Directory.GetFiles(dir, "Deep Sky*.fit").Length >= 3, 20);
+					PumpUntil(() => Directory.GetFiles(dir, "M31*.fit").Length >= 3, 20);
 					Assert.False(cam.Live);
 					Assert.Equal(0.4, cam.Exposure);
 
@@ -209,7 +212,7 @@ namespace LANRITOR.Tests
 					int taken = frames;
 					PumpUntil(() => cam.Live && frames > taken + 2, 10);
 					Assert.Equal(0.1, cam.Exposure);
-					Assert.True(File.Exists(Path.Combine(dir, "Deep Sky001.fit")));
+					Assert.True(File.Exists(Path.Combine(dir, "M31001.fit")));
 					scope.Lock(false);
 					Assert.False(mgr.dontTouch);
 				}
@@ -219,6 +222,8 @@ namespace LANRITOR.Tests
 				cam.Dispose();
 				settings.SaveType = oldSave;
 				settings.FileType = oldType;
+				settings.ObjectName = oldName;
+				settings.ObjectSel = oldSel;
 			}
 		}
 	}
