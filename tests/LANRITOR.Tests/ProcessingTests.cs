@@ -14,7 +14,8 @@ namespace LANRITOR.Tests
 	public class ProcessingTests : IDisposable
 	{
 		private readonly string dir = Path.Combine(Path.GetTempPath(), "proc-" + Guid.NewGuid().ToString("N"));
-		private readonly string oldImageDir, oldTimeLaps;
+		private readonly string oldImageDir, oldTimeLaps, oldObjectName;
+		private readonly int oldObjectSel;
 		private readonly UserSettings.SaveOpType oldSaveType;
 		private readonly ValvinexImage.FileType oldFileType;
 
@@ -25,6 +26,8 @@ namespace LANRITOR.Tests
 			oldSaveType = s.SaveType;
 			oldFileType = s.FileType;
 			oldTimeLaps = s.TimeLaps;
+			oldObjectName = s.ObjectName;
+			oldObjectSel = s.ObjectSel;
 			Directory.CreateDirectory(dir);
 			s.ImageDir = Path.Combine(dir, "Images");
 			s.SaveType = UserSettings.SaveOpType.NormalOperation;
@@ -37,6 +40,8 @@ namespace LANRITOR.Tests
 			s.SaveType = oldSaveType;
 			s.FileType = oldFileType;
 			s.TimeLaps = oldTimeLaps;
+			s.ObjectName = oldObjectName;
+			s.ObjectSel = oldObjectSel;
 			Directory.Delete(dir, true);
 		}
 
@@ -104,6 +109,7 @@ namespace LANRITOR.Tests
 			Button start = Priv.Get<Button>(control, "StartStopButton");
 			ComboBox process = Priv.Get<ComboBox>(control, "ImageProcessComboBox");
 			process.SelectedIndex = 4;    // Deep Sky
+			Priv.Get<TextBox>(control, "ObjNameTextBox").Text = "Deep Sky";
 
 			Priv.Click(control, "StartStopButton_Click");
 			Assert.Equal("Stop", start.Text);
@@ -336,15 +342,24 @@ namespace LANRITOR.Tests
 			Assert.Equal(0, Count(m42));
 			normal.Dispose();
 			Assert.True(File.Exists(Path.Combine(m42, "Deep Sky001.png")));
-			Assert.Equal("Deep Sky002", new ContinSave("M42/Deep Sky", ValvinexImage.FileType.PNG, true).FileName);
+			ContinSave next = new ContinSave("M42/Deep Sky", ValvinexImage.FileType.PNG, true);
+			Assert.Equal("Deep Sky002", next.FileName);
+			next.Dispose();
 
-			// The raw and uncombined modes save the final result as Normal does.
+			// The raw and uncombined modes save the final result as Normal does, under the number
+			// it was given, while the camera's raw saver of the same name takes the next ones.
 			s.SaveType = UserSettings.SaveOpType.SaveRawImages;
 			ContinSave raw = new ContinSave("M42\\Deep Sky", ValvinexImage.FileType.PNG, true);
-			raw.ProcessImage(ref img, null);
-			raw.ProcessImage(ref img, null);
+			ContinSave rawFrames = new ContinSave("M42\\Deep Sky", ValvinexImage.FileType.PNG, false);
+			for (int k = 0; k < 2; k++)
+			{
+				rawFrames.ProcessImage(ref img, null);
+				raw.ProcessImage(ref img, null);
+			}
 			raw.Dispose();
-			Assert.Equal(2, Count(m42));
+			Assert.Equal("Deep Sky002", raw.FileName);
+			Assert.Equal("Deep Sky004", rawFrames.FileName);
+			Assert.Equal(4, Count(m42));
 
 			// Every frame: composite mode, and any saver that is not final.
 			s.SaveType = UserSettings.SaveOpType.SaveCompositeImages;
@@ -358,8 +373,8 @@ namespace LANRITOR.Tests
 			}
 			all.Dispose();
 			notFinal.Dispose();
-			Assert.Equal(5, Count(m42));
-			Assert.Equal("Deep Sky005", all.FileName);
+			Assert.Equal(7, Count(m42));
+			Assert.Equal("Deep Sky007", all.FileName);
 			Assert.Equal(3, Count(Path.Combine(dir, "Images")));
 
 			// Time-lapse: no frame time, 1 s wait, 2 s in all, so 2 saves; web cast: one file

@@ -18,6 +18,8 @@ namespace Valvinex.Imaging
 		private readonly bool final;
 		private readonly UserSettings.SaveOpType mode;
 		private readonly double frameSecs, periodSecs, totalSecs;
+		/// <summary>Files that final savers of running captures keep for their result.</summary>
+		private static readonly System.Collections.Generic.List<string> reserved = new System.Collections.Generic.List<string>();
 		private int number;
 		private DateTime start;
 		private int slot;
@@ -50,7 +52,14 @@ namespace Valvinex.Imaging
 			totalSecs = t[6] * 3600 + t[7] * 60 + t[8];
 
 			number = NextFreeNumber();
-			FileName = mode == UserSettings.SaveOpType.Webcast ? baseName : NumberedName(number);
+			lock (reserved)
+			{
+				while (reserved.Contains(PathOf(NumberedName(number))))
+					number++;
+				FileName = mode == UserSettings.SaveOpType.Webcast ? baseName : NumberedName(number);
+				if (SavesOnce)
+					reserved.Add(PathOf(FileName));
+			}
 			InitProcess();
 		}
 
@@ -133,8 +142,10 @@ namespace Valvinex.Imaging
 				Directory.CreateDirectory(folder);
 				if (numbered)
 				{
-					while (File.Exists(PathOf(NumberedName(number))) || File.Exists(PathOf(NumberedName(number) + "_R")))
-						number++;
+					lock (reserved)
+						while (File.Exists(PathOf(NumberedName(number))) || File.Exists(PathOf(NumberedName(number) + "_R"))
+							|| reserved.Contains(PathOf(NumberedName(number))))
+							number++;
 					FileName = NumberedName(number++);
 				}
 				image.SaveToFile(PathOf(FileName), fileType);
@@ -153,12 +164,23 @@ namespace Valvinex.Imaging
 			return Path.Combine(folder, name + ValvinexImage.FileTypeExt(fileType));
 		}
 
+		/// <summary>A final saver in a mode that saves the result once, at the end of the run.</summary>
+		private bool SavesOnce
+		{
+			get
+			{
+				return final && (mode == UserSettings.SaveOpType.NormalOperation
+					|| mode == UserSettings.SaveOpType.SaveRawImages || mode == UserSettings.SaveOpType.SaveUncombinedImages);
+			}
+		}
+
 		/// <summary>At the end of a run a final saver in a mode that saves once saves the last frame.</summary>
 		public void Dispose()
 		{
-			if (final && LastImage != null && !saved && (mode == UserSettings.SaveOpType.NormalOperation
-				|| mode == UserSettings.SaveOpType.SaveRawImages || mode == UserSettings.SaveOpType.SaveUncombinedImages))
+			if (SavesOnce && LastImage != null && !saved)
 				Save(LastImage, false);
+			lock (reserved)
+				reserved.Remove(PathOf(FileName));
 		}
 	}
 }
