@@ -138,26 +138,6 @@ namespace LANRITOR.Tests
 			public void Lock(bool lockit) { OnLockTrackRegion(lockit); }
 		}
 
-		/// <summary>Calls the panel from another thread, as remote access does, while this thread pumps its messages.</summary>
-		private static RemAccess.Status Remote(Func<RemAccess.Status> call)
-		{
-			Task<RemAccess.Status> t = Task.Run(call);
-			while (!t.IsCompleted)
-				Application.DoEvents();
-			return t.Result;
-		}
-
-		private static void PumpUntil(Func<bool> done, int timeoutSec)
-		{
-			DateTime end = DateTime.Now.AddSeconds(timeoutSec);
-			while (!done() && DateTime.Now < end)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-			Assert.True(done(), "timed out");
-		}
-
 		[Fact]
 		public void RemoteStartTakesLongExposuresThroughDeepSkySavingRawFramesThenStopGoesLive()
 		{
@@ -168,49 +148,35 @@ namespace LANRITOR.Tests
 			int oldSel = settings.ObjectSel;
 			settings.SaveType = UserSettings.SaveOpType.SaveRawImages;
 			settings.FileType = ValvinexImage.FileType.float32;
-			DSI cam = new DSI();
+			Scope scope = new Scope { SelectedImagerName = "Cam" };
 			try
 			{
-				using (Form form = new Form())
+				using (CameraRig rig = new CameraRig(scope))
 				{
-					cam.InitImager(cam.ImagerList()[0]);
-					cam.Name = "Cam";
-					ImageManagerControl mgr = new ImageManagerControl();
-					mgr.Name = cam.Name;
-					ImagerControl ctl = new ImagerControl();
-					Scope scope = new Scope { SelectedImagerName = cam.Name };
-					ctl.TheImager = cam;
-					ctl.TheManager = mgr;
-					ctl.ScopeTrack = scope;
-					mgr.TheImager = cam;
-					Crownwood.DotNetMagic.Controls.TabControl tabs = new Crownwood.DotNetMagic.Controls.TabControl();
-					tabs.Top = 130;
-					tabs.Size = new System.Drawing.Size(800, 560);
-					form.Controls.Add(tabs);
-					mgr.Images = tabs;
-					form.Controls.Add(ctl);
-					form.Show();
+					DSI cam = rig.Cam;
+					ImageManagerControl mgr = rig.Manager;
+					ImagerControl ctl = rig.Control;
 					ComboBox process = Priv.Get<ComboBox>(ctl, "ImageProcessComboBox");
 					process.SelectedItem = process.Items.Cast<object>().First(o => o.ToString() == "Deep Sky");
 					Priv.Get<TextBox>(ctl, "ObjNameTextBox").Text = "M31";
-					PumpUntil(() => cam.Live && cam.CurrentImage != null, 10);
+					Ui.PumpUntil(() => cam.Live && cam.CurrentImage != null, 10);
 
 					scope.Lock(true);
 					Assert.True(mgr.dontTouch);
-					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.LongExp(0.4)));
-					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.LongExpEnable(true)));
+					Assert.Equal(RemAccess.Status.OK, Ui.Remote(() => ctl.LongExp(0.4)));
+					Assert.Equal(RemAccess.Status.OK, Ui.Remote(() => ctl.LongExpEnable(true)));
 					int frames = 0;
 					cam.OnNewImage += (o, e) => frames++;
-					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.Start()));
-					Assert.Equal(RemAccess.Status.Error, Remote(() => ctl.LiveExp(1)));
-					PumpUntil(() => Directory.GetFiles(dir, "M31*.fit").Length >= 3, 20);
+					Assert.Equal(RemAccess.Status.OK, Ui.Remote(() => ctl.Start()));
+					Assert.Equal(RemAccess.Status.Error, Ui.Remote(() => ctl.LiveExp(1)));
+					Ui.PumpUntil(() => Directory.GetFiles(dir, "M31*.fit").Length >= 3, 20);
 					Assert.False(cam.Live);
 					Assert.Equal(0.4, cam.Exposure);
 
-					Assert.Equal(RemAccess.Status.OK, Remote(() => ctl.Stop()));
+					Assert.Equal(RemAccess.Status.OK, Ui.Remote(() => ctl.Stop()));
 					Assert.True(mgr.dontTouch);
 					int taken = frames;
-					PumpUntil(() => cam.Live && frames > taken + 2, 10);
+					Ui.PumpUntil(() => cam.Live && frames > taken + 2, 10);
 					Assert.Equal(0.1, cam.Exposure);
 					Assert.True(File.Exists(Path.Combine(dir, "M31001.fit")));
 					scope.Lock(false);
@@ -219,7 +185,6 @@ namespace LANRITOR.Tests
 			}
 			finally
 			{
-				cam.Dispose();
 				settings.SaveType = oldSave;
 				settings.FileType = oldType;
 				settings.ObjectName = oldName;

@@ -1,5 +1,8 @@
 using System;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using Xunit;
 
 // The program's settings are one store shared by every instance, so tests run one at a time.
@@ -38,6 +41,62 @@ namespace LANRITOR.Tests
 		public static void Click(object o, string handler)
 		{
 			Call(o, handler, null, EventArgs.Empty);
+		}
+	}
+
+	/// <summary>Keeps the test thread's controls working while other threads call them.</summary>
+	internal static class Ui
+	{
+		/// <summary>Calls from another thread, as remote access does, while this thread pumps its messages.</summary>
+		public static T Remote<T>(Func<T> call)
+		{
+			Task<T> t = Task.Run(call);
+			while (!t.IsCompleted)
+				Application.DoEvents();
+			return t.Result;
+		}
+
+		public static void PumpUntil(Func<bool> done, int timeoutSec)
+		{
+			DateTime end = DateTime.Now.AddSeconds(timeoutSec);
+			while (!done() && DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			Assert.True(done(), "timed out");
+		}
+	}
+
+	/// <summary>A stand-in camera with its panel and manager, joined as the main form joins them, on a shown form.</summary>
+	internal sealed class CameraRig : IDisposable
+	{
+		public readonly Form Form = new Form();
+		public readonly Valvinex.Imager.DSI Cam = new Valvinex.Imager.DSI();
+		public readonly Valvinex.Imaging.ImageManagerControl Manager = new Valvinex.Imaging.ImageManagerControl();
+		public readonly ImagerControl Control = new ImagerControl();
+
+		public CameraRig(IScopeTracking scope)
+		{
+			Cam.InitImager(Cam.ImagerList()[0]);
+			Cam.Name = Manager.Name = "Cam";
+			Control.TheImager = Cam;
+			Control.TheManager = Manager;
+			Control.ScopeTrack = scope;
+			Manager.TheImager = Cam;
+			Crownwood.DotNetMagic.Controls.TabControl tabs = new Crownwood.DotNetMagic.Controls.TabControl();
+			tabs.Top = 130;
+			tabs.Size = new System.Drawing.Size(800, 560);
+			Form.Controls.Add(tabs);
+			Manager.Images = tabs;
+			Form.Controls.Add(Control);
+			Form.Show();
+		}
+
+		public void Dispose()
+		{
+			Cam.Dispose();
+			Form.Dispose();
 		}
 	}
 }
