@@ -312,7 +312,6 @@ namespace LANRITOR
             // 
             // ImageProcessComboBox
             // 
-            this.ImageProcessComboBox.ItemHeight = 13;
             this.ImageProcessComboBox.Location = new System.Drawing.Point(336, 72);
             this.ImageProcessComboBox.Name = "ImageProcessComboBox";
             this.ImageProcessComboBox.Size = new System.Drawing.Size(121, 21);

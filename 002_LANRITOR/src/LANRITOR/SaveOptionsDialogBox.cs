@@ -288,7 +288,6 @@ namespace LANRITOR
 			// fileTypeComboBox
 			// 
 			this.fileTypeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-			this.fileTypeComboBox.ItemHeight = 13;
 			this.fileTypeComboBox.Location = new System.Drawing.Point(72, 16);
 			this.fileTypeComboBox.Name = "fileTypeComboBox";
 			this.fileTypeComboBox.Size = new System.Drawing.Size(64, 21);
