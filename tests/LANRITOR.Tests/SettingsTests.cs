@@ -12,21 +12,31 @@ namespace LANRITOR.Tests
 		public void SettingsDialogOkStoresEveryFieldAndCancelStoresNone()
 		{
 			string site = "Site " + Guid.NewGuid().ToString("N");
-			using (SettingsDialogBox dlg = new SettingsDialogBox())
+			string oldSite = new UserSettings().SiteName;
+			int oldSize = new UserSettings().TelescopeSize;
+			try
 			{
-				Priv.Get<TextBox>(dlg, "SiteTextBox").Text = site;
-				Priv.Get<NumericUpDown>(dlg, "TelescopeSizeUpDown").Value = 12;
-				Priv.Click(dlg, "OKButton_Click");
+				using (SettingsDialogBox dlg = new SettingsDialogBox())
+				{
+					Priv.Get<TextBox>(dlg, "SiteTextBox").Text = site;
+					Priv.Get<NumericUpDown>(dlg, "TelescopeSizeUpDown").Value = 12;
+					Priv.Click(dlg, "OKButton_Click");
+				}
+				Assert.Equal(site, new UserSettings().SiteName);
+				Assert.Equal(12, new UserSettings().TelescopeSize);
+				using (SettingsDialogBox dlg = new SettingsDialogBox())
+				{
+					Assert.Equal(site, Priv.Get<TextBox>(dlg, "SiteTextBox").Text);
+					Priv.Get<TextBox>(dlg, "SiteTextBox").Text = "discarded";
+					Priv.Click(dlg, "CancelButton_Click");
+				}
+				Assert.Equal(site, new UserSettings().SiteName);
 			}
-			Assert.Equal(site, new UserSettings().SiteName);
-			Assert.Equal(12, new UserSettings().TelescopeSize);
-			using (SettingsDialogBox dlg = new SettingsDialogBox())
+			finally
 			{
-				Assert.Equal(site, Priv.Get<TextBox>(dlg, "SiteTextBox").Text);
-				Priv.Get<TextBox>(dlg, "SiteTextBox").Text = "discarded";
-				Priv.Click(dlg, "CancelButton_Click");
+				new UserSettings().SiteName = oldSite;
+				new UserSettings().TelescopeSize = oldSize;
 			}
-			Assert.Equal(site, new UserSettings().SiteName);
 		}
 	}
 }
