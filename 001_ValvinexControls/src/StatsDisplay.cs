@@ -86,6 +86,7 @@ namespace Valvinex.Controls
 					// Without a region the statistics are not recomputed, so the text shows the
 					// values from the last run.
 					statBoy.ProcessImage(ref image, roi);
+					centroidBoy.ProcessImage(ref image, roi);
 				}
 				ROI r = roi;
 				if (r == null)
