@@ -707,6 +707,7 @@ namespace LANRITOR
         }
 
         #region IRemAccImgrCon Members
+        // The exposure settings cannot be changed while a capture runs, as their controls are disabled then.
         private delegate RemAccess.Status RemoteCall();
 
         /// <summary>Runs a remote request on the control's thread; a failure is reported, not thrown.</summary>
@@ -728,7 +729,7 @@ namespace LANRITOR
         {
             return OnControlThread(delegate
             {
-                if (!longExpIndicatorButton.Enabled) return RemAccess.Status.Error;
+                if (Busy) return RemAccess.Status.Error;
                 longExpIndicatorButton.Checked = ena;
                 return RemAccess.Status.OK;
             });
@@ -738,7 +739,7 @@ namespace LANRITOR
         {
             return OnControlThread(delegate
             {
-                if (!liveExpClockDisplay.Enabled) return RemAccess.Status.Error;
+                if (Busy) return RemAccess.Status.Error;
                 liveExpClockDisplay.ExpTime = exp;
                 liveExpClockDisplay_OnExposureChange(liveExpClockDisplay, null);
                 return RemAccess.Status.OK;
@@ -749,7 +750,7 @@ namespace LANRITOR
         {
             return OnControlThread(delegate
             {
-                if (!longExpClockDisplay.Enabled) return RemAccess.Status.Error;
+                if (Busy) return RemAccess.Status.Error;
                 longExpClockDisplay.ExpTime = exp;
                 return RemAccess.Status.OK;
             });

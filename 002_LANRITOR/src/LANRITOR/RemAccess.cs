@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Windows.Forms;
 
 namespace LANRITOR
 {
@@ -151,15 +150,10 @@ namespace LANRITOR
 			return Status.Error;
 		}
 
-		/// <summary>Calls into a control on the control's own thread.</summary>
+		/// <summary>Calls a served interface; the camera panel runs its calls on its own thread.</summary>
 		private static Status Run(object target, Func<Status> call)
 		{
-			if (target == null)
-				return Status.Error;
-			Control control = target as Control;
-			if (control != null && control.InvokeRequired)
-				return (Status)control.Invoke(call);
-			return call();
+			return target == null ? Status.Error : call();
 		}
 	}
 }
