@@ -174,11 +174,7 @@ namespace Valvinex.Imaging
 				for (int i = 0; i < dst.Length; i++)
 					dst[i] = weight[i] > 0 ? (float)(sum[p][i] / weight[i]) : 0f;
 			}
-			result.LoStretch = frame.LoStretch;
-			result.HiStretch = frame.HiStretch;
-			result.Gamma = frame.Gamma;
-			result.AutoStretch = frame.AutoStretch;
-			result.AutoStretchVal = frame.AutoStretchVal;
+			result.TakeDisplaySettings(frame);
 			return result;
 		}
 	}

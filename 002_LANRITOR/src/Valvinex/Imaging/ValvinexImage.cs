@@ -47,11 +47,18 @@ namespace Valvinex.Imaging
 		{
 			for (int p = 0; p < Planes.Length; p++)
 				Array.Copy(source.Planes[p], Planes[p], Planes[p].Length);
+			TakeDisplaySettings(source);
+		}
+
+		/// <summary>Takes the stretch, gamma and auto-stretch settings of another image.</summary>
+		internal void TakeDisplaySettings(ValvinexImage source)
+		{
 			loStretch = source.loStretch;
 			hiStretch = source.hiStretch;
 			gamma = source.gamma;
 			AutoStretch = source.AutoStretch;
 			AutoStretchVal = source.AutoStretchVal;
+			bitmapStale = true;
 		}
 
 		/// <summary>Reads a BMP, JPEG, PNG, GIF or TIFF file, or a FITS file (.fit, .fts, .fits).</summary>
