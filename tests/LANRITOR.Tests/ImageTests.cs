@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using Valvinex;
+using Valvinex.Controls;
 using Valvinex.Imaging;
 using Xunit;
 
@@ -75,6 +77,59 @@ namespace LANRITOR.Tests
 			}
 			finally
 			{
+				settings.ImageDir = oldDir;
+				settings.FileType = oldType;
+				Directory.Delete(tmp, true);
+			}
+		}
+
+		/// <summary>
+		/// File > Open as the main form does it after its dialog: the new tab is drawn with the
+		/// stretch the histogram panel shows at once, and File > Save to PNG writes that picture.
+		/// </summary>
+		[Fact]
+		public void AnOpenedImageIsDrawnAndSavedWithItsHistogramsStretch()
+		{
+			UserSettings settings = new UserSettings();
+			string oldDir = settings.ImageDir;
+			ValvinexImage.FileType oldType = settings.FileType;
+			string tmp = Path.Combine(Path.GetTempPath(), "img-" + Guid.NewGuid().ToString("N"));
+			string dir = Path.Combine(tmp, "saved");
+			Directory.CreateDirectory(dir);
+			const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+			typeof(LANRITORMainForm).GetField("forceChipNum", statics).SetValue(null, true);
+			typeof(LANRITORMainForm).GetField("chipNum", statics).SetValue(null, "1");
+			LANRITORMainForm form = new LANRITORMainForm();
+			try
+			{
+				form.Show();
+				ValvinexImage opened = new ValvinexImage(300, 200, 1, 65535);
+				for (int i = 0; i < opened.Planes[0].Length; i++)
+					opened.Planes[0][i] = 1000 + 20 * (i % 300);
+				ImageManagerControl[] managers = Priv.Get<ImageManagerControl[]>(form, "allManagers");
+				managers[managers.Length - 1].CreateImageTab("ramp", opened);
+
+				HistogramDisplay hist = Priv.Get<HistogramDisplay>(form, "histogramDisplay1");
+				Assert.True(hist.LoStretchNum >= 1000 && hist.HiStretchNum <= 6980, hist.LoStretchNum + " / " + hist.HiStretchNum);
+				ValvinexImage expected = new ValvinexImage(opened);
+				expected.LoStretch = hist.LoStretchNum;
+				expected.HiStretch = hist.HiStretchNum;
+				Bitmap shown = (Bitmap)Priv.Get<PictureBoxCollection>(managers[managers.Length - 1], "pBoxes")["ramp"].Image;
+				Func<Bitmap, int, int> at = (bmp, x) => bmp.GetPixel(x, 100).G;
+				foreach (int x in new[] { 0, 100, 200, 299 })
+					Assert.Equal(at(expected.TheBitmap, x), at(shown, x));
+
+				settings.ImageDir = dir;
+				settings.FileType = ValvinexImage.FileType.PNG;
+				Priv.Click(form, "menuItem5_Click");
+				ValvinexImage saved = new ValvinexImage(dir + "\\ramp.png");
+				foreach (int x in new[] { 0, 100, 200, 299 })
+					Assert.Equal(at(shown, x), saved.Planes[0][100 * 300 + x]);
+			}
+			finally
+			{
+				form.Dispose();
+				typeof(LANRITORMainForm).GetField("forceChipNum", statics).SetValue(null, false);
 				settings.ImageDir = oldDir;
 				settings.FileType = oldType;
 				Directory.Delete(tmp, true);

@@ -1046,6 +1046,8 @@ namespace Valvinex.Imaging
 			{
 				if(liveSelected || currentImageSelected)
 					AssignImage();
+				else if(pBoxes.Contains(name))
+					pBoxes[name].Image = image.TheBitmap;
 			}
 		}
 
