@@ -143,21 +143,42 @@ namespace LANRITOR.Tests
 			Assert.Equal(new[] { 13, 243 }, new[] { ramp.LoStretch, ramp.HiStretch });
 		}
 
+		/// <summary>
+		/// The Magic Eye Focus reading rises step by step as one star, bright or faint, goes from
+		/// well out of focus to sharp, and Max keeps the sharpest frame once the star blurs again.
+		/// </summary>
 		[Fact]
-		public void FocusRanksASharpStarAboveABlurredOne()
+		public void FocusReadingRisesWithSharpnessAndMaxMarksTheSharpest()
 		{
-			Focus focus = new Focus();
-			// The same light, spread wider.
-			ValvinexImage sharp = Spot(100, 75, 1.5, 20000), blurred = Spot(100, 75, 4, 20000 * 1.5 * 1.5 / 16);
-			focus.ProcessImage(ref blurred, null);
-			double wide = focus.FocusValue;
-			focus.ProcessImage(ref sharp, new ROI(80, 55, 120, 95, 200, 150));
-			Assert.True(focus.FocusValue > 3 * wide && wide > 0, "sharp " + focus.FocusValue + ", blurred " + wide);
-			Assert.Equal((focus.FocusValue + wide) / 2, focus.AvgFocusValue, 6);
+			ROI box = new ROI(80, 55, 120, 95, 200, 150);
+			foreach (double light in new[] { 2e6, 5e3 })
+				using (Form form = new Form())
+				{
+					FocusDisplay display = new FocusDisplay();
+					form.Controls.Add(display);
+					form.Show();
+					Func<double, string> shown = sigma =>
+					{
+						ValvinexImage frame = Spot(100.3, 75.6, sigma, light / (2 * Math.PI * sigma * sigma));
+						display.ProcessImage(ref frame, box);
+						display.Refresh();
+						return Priv.Get<Label>(display, "FocusValue").Text;
+					};
+					double[] readings = { double.Parse(shown(5)), double.Parse(shown(2.75)), double.Parse(shown(1)) };
+					Assert.True(readings[0] < readings[1] && readings[1] < readings[2], light + ": " + string.Join(", ", readings));
+					// The panel writes Max before it takes the frame's drop, so it shows from the next frame on.
+					shown(2.75);
+					shown(2.75);
+					Assert.Equal(readings[2].ToString("F2"), Priv.Get<Label>(display, "FocusMax").Text);
+				}
 
-			ValvinexImage flat = Spot(0, 0, 1, 0);
-			focus.ProcessImage(ref flat, null);
+			Focus focus = new Focus();
+			ValvinexImage sharp = Spot(100, 75, 1.5, 20000), flat = Spot(0, 0, 1, 0);
+			focus.ProcessImage(ref sharp, null);
+			double first = focus.FocusValue;
+			focus.ProcessImage(ref flat, box);
 			Assert.Equal(0, focus.FocusValue);
+			Assert.Equal(first / 2, focus.AvgFocusValue, 6);
 		}
 
 		[Fact]
