@@ -75,10 +75,12 @@ namespace Crownwood.DotNetMagic.Controls
 	public class TabPageCollection : IEnumerable
 	{
 		private readonly System.Windows.Forms.TabControl.TabPageCollection pages;
+		private readonly TabControl owner;
 
-		internal TabPageCollection(System.Windows.Forms.TabControl.TabPageCollection pages)
+		internal TabPageCollection(System.Windows.Forms.TabControl.TabPageCollection pages, TabControl owner)
 		{
 			this.pages = pages;
+			this.owner = owner;
 		}
 
 		public TabPage this[int index]
@@ -90,7 +92,11 @@ namespace Crownwood.DotNetMagic.Controls
 
 		public void AddRange(TabPage[] newPages) { pages.AddRange(newPages); }
 
-		public void Remove(TabPage page) { pages.Remove(page); }
+		public void Remove(TabPage page)
+		{
+			pages.Remove(page);
+			owner.ShowSelected();
+		}
 
 		public IEnumerator GetEnumerator() { return pages.GetEnumerator(); }
 	}
@@ -139,7 +145,7 @@ namespace Crownwood.DotNetMagic.Controls
 
 		public new Crownwood.DotNetMagic.Controls.TabPageCollection TabPages
 		{
-			get { return new Crownwood.DotNetMagic.Controls.TabPageCollection(base.TabPages); }
+			get { return new Crownwood.DotNetMagic.Controls.TabPageCollection(base.TabPages, this); }
 		}
 
 		/// <summary>Brings the page's tab into view; WinForms only scrolls to the selected tab.</summary>
@@ -161,6 +167,19 @@ namespace Crownwood.DotNetMagic.Controls
 			// WinForms selects the first page added without raising SelectedIndexChanged.
 			if (lastSelected == null && SelectedTab != null)
 				RaiseSelectionChanged();
+		}
+
+		/// <summary>
+		/// After a removal the selected index can stay while the page under it changes, and WinForms
+		/// then neither shows that page nor raises SelectedIndexChanged.
+		/// </summary>
+		internal void ShowSelected()
+		{
+			if (SelectedTab != null && SelectedTab != lastSelected)
+			{
+				((Control)SelectedTab).Visible = true;
+				RaiseSelectionChanged();
+			}
 		}
 
 		private void RaiseSelectionChanged()

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using Valvinex;
 using Valvinex.Controls;
 using Valvinex.Imaging;
@@ -133,6 +134,39 @@ namespace LANRITOR.Tests
 				settings.ImageDir = oldDir;
 				settings.FileType = oldType;
 				Directory.Delete(tmp, true);
+			}
+		}
+
+		/// <summary>Closing the selected image tab from the strip's menu: the tab left selected is shown and fed.</summary>
+		[Fact]
+		public void ClosingTheSelectedImageShowsTheNextOne()
+		{
+			const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+			typeof(LANRITORMainForm).GetField("forceChipNum", statics).SetValue(null, true);
+			typeof(LANRITORMainForm).GetField("chipNum", statics).SetValue(null, "1");
+			LANRITORMainForm form = new LANRITORMainForm();
+			try
+			{
+				form.Show();
+				ImageManagerControl[] managers = Priv.Get<ImageManagerControl[]>(form, "allManagers");
+				ImageManagerControl files = managers[managers.Length - 1];
+				files.CreateImageTab("grad", Ramp(1, 65535));
+				files.CreateImageTab("dots", Ramp(1, 65535));
+				Crownwood.DotNetMagic.Controls.TabControl tabs = Priv.Get<Crownwood.DotNetMagic.Controls.TabControl>(form, "imageTabControl");
+				tabs.SelectedTab = tabs.TabPages[tabs.TabCount - 2];
+				Application.DoEvents();
+				Assert.Equal("grad", Priv.Get<string>(files, "selectedImage"));
+
+				Priv.Click(form, "UnloadButton_Click");
+				Application.DoEvents();
+				Assert.Equal("dots", tabs.SelectedTab.Title);
+				Assert.True(tabs.SelectedTab.Visible);
+				Assert.Equal("dots", Priv.Get<string>(files, "selectedImage"));
+			}
+			finally
+			{
+				form.Dispose();
+				typeof(LANRITORMainForm).GetField("forceChipNum", statics).SetValue(null, false);
 			}
 		}
 
