@@ -554,29 +554,9 @@ namespace Valvinex.Imaging
 					rectBox.Top < (currentImage!=null ? SclOffY(currentImage.Height):480) && 
 					rectBox.Left < (currentImage!=null ? SclOffX(currentImage.Width):640))
 				{
-					// The first valid box becomes the primary tracking region. Every later box
-					// replaces the second one, so the primary box stays until a click clears both.
-					if(this.curROI == null)
-					{
-						// Screen coordinates are mapped back to image pixels with the current zoom
-						// offset and scale.
-						curROI = new ROI(UnSclOffX(rectBox.Left), UnSclOffY(rectBox.Top), UnSclOffX(rectBox.Right), UnSclOffY(rectBox.Bottom), currentImage!=null?currentImage.Width:640, currentImage!=null?currentImage.Height:480);
-						m_Cent = new Centroid();
-					}
-					else
-					{
-						curROI2 = new ROI(UnSclOffX(rectBox.Left), UnSclOffY(rectBox.Top), UnSclOffX(rectBox.Right), UnSclOffY(rectBox.Bottom), currentImage!=null?currentImage.Width:640, currentImage!=null?currentImage.Height:480);
-						m_Cent2 = new Centroid();
-					}
-
-					UpdateTrackRegionsInProcessLists();
-
-					if(currentImage!=null)
-					{	
-						// The frame is reprocessed straight away, so the new centroid shows up
-						// without waiting for the next frame.
-						ImageHandler(null, new Imager.ImageEventArgs(currentImage, true));
-					}
+					// Screen coordinates are mapped back to image pixels with the current zoom
+					// offset and scale.
+					SetTrackBoxes(Rectangle.FromLTRB(UnSclOffX(rectBox.Left), UnSclOffY(rectBox.Top), UnSclOffX(rectBox.Right), UnSclOffY(rectBox.Bottom)));
 				}
 				else
 				{
@@ -590,6 +570,37 @@ namespace Valvinex.Imaging
 					}
 				}
 				livePictureBox.Invalidate();
+			}
+		}
+		/// <summary>
+		/// Each box, in image pixels, becomes the primary tracking region while none is set, and
+		/// otherwise replaces the second one, so the primary box stays until a click clears both.
+		/// </summary>
+		private void SetTrackBoxes(params Rectangle[] boxes)
+		{
+			lock(this)
+			{
+				foreach(Rectangle box in boxes)
+				{
+					ROI roi = new ROI(box.Left, box.Top, box.Right, box.Bottom, currentImage!=null?currentImage.Width:640, currentImage!=null?currentImage.Height:480);
+					if(curROI == null)
+					{
+						curROI = roi;
+						m_Cent = new Centroid();
+					}
+					else
+					{
+						curROI2 = roi;
+						m_Cent2 = new Centroid();
+					}
+				}
+				UpdateTrackRegionsInProcessLists();
+			}
+			if(currentImage!=null)
+			{	
+				// The frame is reprocessed straight away, so the new centroids show up
+				// without waiting for the next frame.
+				ImageHandler(null, new Imager.ImageEventArgs(currentImage, true));
 			}
 		}
 		/// <summary>
@@ -1464,10 +1475,21 @@ namespace Valvinex.Imaging
 		}
 
 		/// <summary>
-		/// Always reports OK without using its arguments.
+		/// Sets both tracking boxes as drawing them does: square boxes of the given sides centred
+		/// on the given image points. Refused while the boxes are locked.
 		/// </summary>
 		public LANRITOR.RemAccess.Status TrackBox(int Size1, int X1, int Y1, int Size2, int X2, int Y2)
 		{
+			if(dontTouch)
+				return LANRITOR.RemAccess.Status.Error;
+			lock(this)
+			{
+				curROI = curROI2 = null;
+				m_Cent = m_Cent2 = null;
+			}
+			SetTrackBoxes(new Rectangle(X1 - Size1/2, Y1 - Size1/2, Size1, Size1), new Rectangle(X2 - Size2/2, Y2 - Size2/2, Size2, Size2));
+			if(livePictureBox.IsHandleCreated)
+				livePictureBox.BeginInvoke(new MethodInvoker(livePictureBox.Invalidate));
 			return LANRITOR.RemAccess.Status.OK;
 		}
 
