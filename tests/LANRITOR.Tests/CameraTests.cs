@@ -130,6 +130,39 @@ namespace LANRITOR.Tests
 			Assert.InRange(double.Parse(m.Groups[2].Value), 7.0, 9.0);
 		}
 
+		/// <summary>
+		/// Captures started and stopped over and over on a streaming camera, with the frame in flight
+		/// when Start or Stop aborts the camera reaching the manager while the capture's tab changes.
+		/// </summary>
+		[Fact]
+		public void FramesArrivingDuringStartAndStopMeetTheCapturesProcesses()
+		{
+			UserSettings settings = new UserSettings();
+			UserSettings.SaveOpType oldSave = settings.SaveType;
+			settings.SaveType = UserSettings.SaveOpType.SaveRawImages;
+			try
+			{
+				using (CameraRig rig = new CameraRig(null))
+				{
+					Priv.Get<TextBox>(rig.Control, "ObjNameTextBox").Text = "run";
+					Ui.PumpUntil(() => rig.Cam.Live && rig.Cam.CurrentImage != null, 10);
+					rig.Manager.Images.SelectionChanged += (s, o, n) => Priv.Call(rig.Cam, "NewImage", rig.Cam.Frame(0.1));
+					for (int i = 0; i < 4; i++)
+					{
+						int saved = Directory.GetFiles(dir, "run*").Length;
+						Priv.Click(rig.Control, "StartStopButton_Click");
+						Ui.PumpUntil(() => Directory.GetFiles(dir, "run*").Length >= saved + 2, 10);
+						Priv.Click(rig.Control, "StartStopButton_Click");
+						Ui.PumpUntil(() => rig.Cam.Live, 10);
+					}
+				}
+			}
+			finally
+			{
+				settings.SaveType = oldSave;
+			}
+		}
+
 		private class Scope : IScopeTracking
 		{
 			public string SelectedImagerName { get; set; }

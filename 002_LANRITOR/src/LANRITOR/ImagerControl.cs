@@ -574,8 +574,9 @@ namespace LANRITOR
                 else if (SaveOptionsDlg.settings.SaveType == Valvinex.UserSettings.SaveOpType.SaveUncombinedImages)
                     theImager.TheImageProcessorList = new ArrayList(new object[] { new ContinSave(ObjNameTextBox.Text, fileType, false) });
 
-                theManager.CreateImageTab(ObjNameTextBox.Text,null);
+                // A frame still in flight may reach the manager once the tab marks the image as taken.
                 theManager.TakeImageProcessorList = iProcessCollection;
+                theManager.CreateImageTab(ObjNameTextBox.Text,null);
                 StartStopButton.Text = "Stop";
                 zilonTimer.Start();
                 ImageProcessComboBox.Enabled = false;
@@ -673,7 +674,9 @@ namespace LANRITOR
                     IDisposable d = (IDisposable) o;
                     d.Dispose();
                 }
-            theManager.TakeImageProcessorList = null;
+            // Waits for a frame that the manager took in while the image was still being taken.
+            lock (theManager)
+                theManager.TakeImageProcessorList = null;
             theImager.TheRawImageProcessorList = null;
             theImager.TheImageProcessorList = null;
             ImageProcessComboBox.Enabled = true;
