@@ -52,9 +52,9 @@ namespace LANRITOR.Tests
 			Assert.True(done, "the process did not complete");
 		}
 
-		private static double Median(string file)
+		private static double Median(ValvinexImage image)
 		{
-			float[] v = (float[])new ValvinexImage(file).Planes[0].Clone();
+			float[] v = (float[])image.Planes[0].Clone();
 			Array.Sort(v);
 			return v[v.Length / 2];
 		}
@@ -82,15 +82,15 @@ namespace LANRITOR.Tests
 		}
 
 		[Fact]
-		public void TakeDarksSavesOneAverageAtEachStepReplacingTheOldDarkOfThatStep()
+		public void TakeDarksSavesOneAverageAtEachStepReplacingTheOldDarkOfThatStepForItsCameraAlone()
 		{
+			DSI cam = new DSI { Name = "DSI1" };
 			ValvinexImage bright = new ValvinexImage(CameraStandIn.FrameWidth, CameraStandIn.FrameHeight, 1, 65535);
 			for (int i = 0; i < bright.Planes[0].Length; i++)
 				bright.Planes[0][i] = 5000;
-			bright.SaveToFile(AImager.DarkFrameFile(0.7), ValvinexImage.FileType.float32);
-			bright.SaveToFile(AImager.DarkFrameFile(9), ValvinexImage.FileType.float32);
+			bright.SaveToFile(cam.DarkFrameFile(0.7), ValvinexImage.FileType.float32);
+			bright.SaveToFile(cam.DarkFrameFile(9), ValvinexImage.FileType.float32);
 
-			DSI cam = new DSI();
 			TakeDarks td = new TakeDarks(cam);
 			td.FirstExp = 0.2;
 			td.LastExp = 1.3;
@@ -98,13 +98,23 @@ namespace LANRITOR.Tests
 			td.DeleteExisting = false;
 			RunLive(cam, td, 30);
 
-			string[] expected = { AImager.DarkFrameFile(0.2), AImager.DarkFrameFile(0.7), AImager.DarkFrameFile(1.2), AImager.DarkFrameFile(9) };
+			string[] expected = { cam.DarkFrameFile(0.2), cam.DarkFrameFile(0.7), cam.DarkFrameFile(1.2), cam.DarkFrameFile(9) };
 			Assert.Equal(expected.OrderBy(f => f), Directory.GetFiles(dir, "Dark_*").OrderBy(f => f));
 			// Bias 100 plus (sky 40 + dark about 4) e-/s at 2 e-/count: the old 0.7 s dark was not
 			// subtracted from the new one.
-			Assert.InRange(Median(expected[0]), 100 + 22 * 0.2 - 1.5, 100 + 22 * 0.2 + 1.5);
-			Assert.InRange(Median(expected[1]), 100 + 22 * 0.7 - 1.5, 100 + 22 * 0.7 + 1.5);
-			Assert.InRange(Median(expected[2]), 100 + 22 * 1.2 - 1.5, 100 + 22 * 1.2 + 1.5);
+			Assert.InRange(Median(new ValvinexImage(expected[0])), 100 + 22 * 0.2 - 1.5, 100 + 22 * 0.2 + 1.5);
+			Assert.InRange(Median(new ValvinexImage(expected[1])), 100 + 22 * 0.7 - 1.5, 100 + 22 * 0.7 + 1.5);
+			Assert.InRange(Median(new ValvinexImage(expected[2])), 100 + 22 * 1.2 - 1.5, 100 + 22 * 1.2 + 1.5);
+
+			// A frame of the camera loses its dark; one of another camera (1.5 e-/count) keeps its level.
+			Func<CameraStandIn, double> level = c =>
+			{
+				c.Exposure = 0.2;
+				Priv.Call(c, "NewImage", c.Frame(0.2));
+				return Median(c.CurrentImage);
+			};
+			Assert.InRange(level(cam), 0, 1.5);
+			Assert.InRange(level(new CMos { Name = "CMos2" }), 100 + 44 * 0.2 / 1.5 - 1.5, 100 + 44 * 0.2 / 1.5 + 1.5);
 		}
 
 		[Fact]
@@ -114,9 +124,9 @@ namespace LANRITOR.Tests
 			ValvinexImage bias = new ValvinexImage(CameraStandIn.FrameWidth, CameraStandIn.FrameHeight, 1, 65535);
 			for (int i = 0; i < bias.Planes[0].Length; i++)
 				bias.Planes[0][i] = 100;
-			bias.SaveToFile(AImager.DarkFrameFile(0.6), ValvinexImage.FileType.float32);
-
 			CMos cam = new CMos();
+			bias.SaveToFile(cam.DarkFrameFile(0.6), ValvinexImage.FileType.float32);
+
 			PhotonXfer px = new PhotonXfer(cam);
 			px.ExpCnt = 5;
 			px.LastExp = 1;

@@ -110,11 +110,11 @@ namespace Valvinex.Imager
 				return run == token;
 		}
 
-		/// <summary>The dark frame file for an exposure, in the Settings' dark-frame folder.</summary>
-		public static string DarkFrameFile(double exposure)
+		/// <summary>This imager's dark frame file for an exposure, in the Settings' dark-frame folder.</summary>
+		public string DarkFrameFile(double exposure)
 		{
 			return Path.Combine(new UserSettings().DarkDir,
-				"Dark_" + exposure.ToString("0.####", CultureInfo.InvariantCulture) + "s.fit");
+				"Dark_" + Name + "_" + exposure.ToString("0.####", CultureInfo.InvariantCulture) + "s.fit");
 		}
 
 		/// <summary>Sends a frame, or null at the end of a run, through the chain to OnNewImage.</summary>

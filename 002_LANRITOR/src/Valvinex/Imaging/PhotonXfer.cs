@@ -46,7 +46,7 @@ namespace Valvinex.Imaging
 				exps[i] = LastExp * (i + 1) / ExpCnt;
 				// The imager subtracts the dark frame of an exposure that has one; the test needs
 				// the frames as they come from the camera.
-				if (File.Exists(AImager.DarkFrameFile(exps[i])))
+				if (File.Exists(imager.DarkFrameFile(exps[i])))
 					exps[i] *= 0.99;
 			}
 			done = false;

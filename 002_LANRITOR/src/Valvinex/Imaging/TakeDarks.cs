@@ -44,10 +44,10 @@ namespace Valvinex.Imaging
 			LastImage = null;
 			try
 			{
-				string dir = Path.GetDirectoryName(AImager.DarkFrameFile(FirstExp));
+				string dir = Path.GetDirectoryName(imager.DarkFrameFile(FirstExp));
 				Directory.CreateDirectory(dir);
 				if (DeleteExisting)
-					foreach (string file in Directory.GetFiles(dir, "Dark_*s.fit"))
+					foreach (string file in Directory.GetFiles(dir, "Dark_" + imager.Name + "_*s.fit"))
 						File.Delete(file);
 				SetExposure(FirstExp);
 			}
@@ -65,7 +65,7 @@ namespace Valvinex.Imaging
 		/// </summary>
 		private void SetExposure(double exp)
 		{
-			File.Delete(AImager.DarkFrameFile(exp));
+			File.Delete(imager.DarkFrameFile(exp));
 			exposure = exp;
 			sum = null;
 			count = 0;
@@ -105,7 +105,7 @@ namespace Valvinex.Imaging
 			double next = expInc.incExp(exposure);
 			try
 			{
-				avg.SaveToFile(AImager.DarkFrameFile(exposure), ValvinexImage.FileType.float32);
+				avg.SaveToFile(imager.DarkFrameFile(exposure), ValvinexImage.FileType.float32);
 				// The 0.00001 slack is that of TakeDarksControl's estimate.
 				if (next <= LastExp + 0.00001 && next > exposure)
 				{
