@@ -216,7 +216,7 @@ namespace Valvinex.Controls
 			takeD.LastExp = LastExpClockDisplay.ExpTime;
 			if(LastExpClockDisplay.ExpTime < FirstExpClockDisplay.ExpTime)
 			{
-				FirstExpClockDisplay.ExpTime = takeD.LastExp;
+				FirstExpClockDisplay.ExpTime = takeD.FirstExp = takeD.LastExp;
 			}
 			updateTime();
 		}
@@ -226,7 +226,7 @@ namespace Valvinex.Controls
 			takeD.FirstExp = FirstExpClockDisplay.ExpTime;
 			if(FirstExpClockDisplay.ExpTime > LastExpClockDisplay.ExpTime)
 			{
-				LastExpClockDisplay.ExpTime = takeD.FirstExp;
+				LastExpClockDisplay.ExpTime = takeD.LastExp = takeD.FirstExp;
 			}
 			updateTime();
 		}

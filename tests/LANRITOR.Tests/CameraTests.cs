@@ -117,6 +117,32 @@ namespace LANRITOR.Tests
 			Assert.InRange(level(new CMos { Name = "CMos2" }), 100 + 44 * 0.2 / 1.5 - 1.5, 100 + 44 * 0.2 / 1.5 + 1.5);
 		}
 
+		/// <summary>The Take Darks panel: an exposure typed past the other drags it along, for the darks taken too.</summary>
+		[Fact]
+		public void DarksTakenAreThoseThePanelShowsAfterOneExposureDragsTheOther()
+		{
+			DSI cam = new DSI { Name = "DSI1" };
+			TakeDarks td = new TakeDarks(cam) { FirstExp = 1, LastExp = 1, NumPerExp = 1 };
+			using (TakeDarksControl panel = new TakeDarksControl())
+			{
+				panel.TakeD = td;
+				Action<string, string> type = (display, text) =>
+				{
+					ClockDisplay cd = Priv.Get<ClockDisplay>(panel, display);
+					cd.Text = text;
+					Priv.Call(cd, "OnKeyPress", new KeyPressEventArgs('\r'));
+				};
+				type("LastExpClockDisplay", "0.5");
+				Assert.Equal(0.5, Priv.Get<ClockDisplay>(panel, "FirstExpClockDisplay").ExpTime);
+				RunLive(cam, td, 20);
+				Assert.Equal(new[] { cam.DarkFrameFile(0.5) }, Directory.GetFiles(dir, "Dark_*"));
+
+				type("FirstExpClockDisplay", "2");
+				Assert.Equal(2, Priv.Get<ClockDisplay>(panel, "LastExpClockDisplay").ExpTime);
+				Assert.Equal(2, td.LastExp);
+			}
+		}
+
 		[Fact]
 		public void PhotonXferReportsTheCameraGainEvenWhereADarkExists()
 		{
