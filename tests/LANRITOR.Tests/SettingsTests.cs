@@ -14,16 +14,23 @@ namespace LANRITOR.Tests
 			string site = "Site " + Guid.NewGuid().ToString("N");
 			string oldSite = new UserSettings().SiteName;
 			int oldSize = new UserSettings().TelescopeSize;
+			string oldImages = new UserSettings().ImageDir, oldDarks = new UserSettings().DarkDir;
+			string tmp = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "set-" + Guid.NewGuid().ToString("N"));
 			try
 			{
 				using (SettingsDialogBox dlg = new SettingsDialogBox())
 				{
 					Priv.Get<TextBox>(dlg, "SiteTextBox").Text = site;
 					Priv.Get<NumericUpDown>(dlg, "TelescopeSizeUpDown").Value = 12;
+					// Folders typed that do not exist yet.
+					Priv.Get<TextBox>(dlg, "ImageDirTextBox").Text = System.IO.Path.Combine(tmp, "images");
+					Priv.Get<TextBox>(dlg, "DarkFramesTextBox").Text = System.IO.Path.Combine(tmp, "darks");
 					Priv.Click(dlg, "OKButton_Click");
 				}
 				Assert.Equal(site, new UserSettings().SiteName);
 				Assert.Equal(12, new UserSettings().TelescopeSize);
+				Assert.True(System.IO.Directory.Exists(new UserSettings().ImageDir));
+				Assert.True(System.IO.Directory.Exists(new UserSettings().DarkDir));
 				using (SettingsDialogBox dlg = new SettingsDialogBox())
 				{
 					Assert.Equal(site, Priv.Get<TextBox>(dlg, "SiteTextBox").Text);
@@ -36,6 +43,10 @@ namespace LANRITOR.Tests
 			{
 				new UserSettings().SiteName = oldSite;
 				new UserSettings().TelescopeSize = oldSize;
+				new UserSettings().ImageDir = oldImages;
+				new UserSettings().DarkDir = oldDarks;
+				if (System.IO.Directory.Exists(tmp))
+					System.IO.Directory.Delete(tmp, true);
 			}
 		}
 	}

@@ -90,14 +90,14 @@ namespace Valvinex
 			Set(name, val.ToString(CultureInfo.InvariantCulture));
 		}
 
-		/// <summary>Folder for saved images; the default folder is created when first read.</summary>
+		/// <summary>Folder for saved images; it is created when read.</summary>
 		public string ImageDir
 		{
 			get { return GetDir("ImageDir", "Images"); }
 			set { Set("ImageDir", value); }
 		}
 
-		/// <summary>Folder for dark frames; the default folder is created when first read.</summary>
+		/// <summary>Folder for dark frames; it is created when read.</summary>
 		public string DarkDir
 		{
 			get { return GetDir("DarkDir", "Darks"); }
@@ -108,10 +108,8 @@ namespace Valvinex
 		{
 			string dir = Get(name, "");
 			if (dir.Length == 0)
-			{
 				dir = UserFolder(folder);
-				Directory.CreateDirectory(dir);
-			}
+			Directory.CreateDirectory(dir);
 			return dir;
 		}
 
