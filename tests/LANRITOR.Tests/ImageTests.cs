@@ -156,9 +156,12 @@ namespace LANRITOR.Tests
 				tabs.SelectedTab = tabs.TabPages[tabs.TabCount - 2];
 				Application.DoEvents();
 				Assert.Equal("grad", Priv.Get<string>(files, "selectedImage"));
+				PictureBox closed = Priv.Get<PictureBoxCollection>(files, "pBoxes")["grad"];
 
 				Priv.Click(form, "UnloadButton_Click");
 				Application.DoEvents();
+				// A paint of the closed tab still on its way, as after the menu closes over it.
+				closed.DrawToBitmap(new Bitmap(6, 4), new Rectangle(0, 0, 6, 4));
 				Assert.Equal("dots", tabs.SelectedTab.Title);
 				Assert.True(tabs.SelectedTab.Visible);
 				Assert.Equal("dots", Priv.Get<string>(files, "selectedImage"));

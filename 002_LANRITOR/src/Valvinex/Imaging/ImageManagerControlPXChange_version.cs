@@ -1310,6 +1310,8 @@ namespace Valvinex.Imaging
 			// Safely remove an image from the collection
 			if(pics.Contains(name))
 			{
+				// The closed tab's picture box may still be painted after its image is gone.
+				pBoxes[name].Image = null;
 				pics[name].Dispose();
 				pics.Remove(name);
 				pBoxes.Remove(name);
