@@ -50,6 +50,8 @@ namespace Valvinex.Controls
             get {return autoGuide;}
             set 
             {
+                if (autoGuide != null)
+                    autoGuide.OnRedisplay -= new RedisplayImageHandler(autoGuide_OnRedisplay);
                 autoGuide = value;
                 // The ports and gain controls throw if the guider holds a value outside their
                 // range: port 1 to 255, gain 0.1 to 1.
@@ -58,8 +60,8 @@ namespace Valvinex.Controls
                 FocalLengthTextBox.Text = autoGuide.Fl.ToString();
                 checkBox1.Checked = autoGuide.RevUD;
                 CorrGainUpDown.Value = (decimal)autoGuide.CorrGain;
-                // Each assignment adds another handler, so setting the same guider twice makes the
-                // label update run twice per redisplay.
+                // The handler on the guider set before was taken off above, so one guider updates
+                // the label once per redisplay.
                 autoGuide.OnRedisplay += new RedisplayImageHandler(autoGuide_OnRedisplay);
             }
         }

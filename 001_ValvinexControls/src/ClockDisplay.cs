@@ -56,7 +56,18 @@ namespace Valvinex.Controls
         /// </summary>
         protected override void Dispose( bool disposing )
         {
+            // A running countdown is stopped first, so it writes nothing to the closed control.
+            if (disposing && myThread != null) {ACD = true; myThread.Join();}
             base.Dispose( disposing );
+        }
+
+        /// <summary>
+        /// The countdown is shown on this window, so it ends before the window goes.
+        /// </summary>
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            if (myThread != null) {ACD = true; myThread.Join();}
+            base.OnHandleDestroyed(e);
         }
 
         #region Component Designer generated code
@@ -119,19 +130,20 @@ namespace Valvinex.Controls
 
         /// <summary>
         /// The 0.0001 offset absorbs float error so that, say, 59.99999 still counts as a whole
-        /// minute. 3725.5 s gives hrs 1, minutes 2, ftsecs 5.5, shown as "01:02:06". Note that the
-        /// middle branch tests expTime, not Time. lastText is kept only for this control, so it can
-        /// tell typed edits apart.
+        /// minute. 3725.5 s gives hrs 1, minutes 2, ftsecs 5.5, shown as "01:02:06". lastText is
+        /// kept only for this control, so it can tell typed edits apart. Called from the countdown
+        /// thread, it posts itself to the label's thread.
         /// </summary>
         private void DispTime(double Time, Control label, bool countDown)
         {
+            if (label.InvokeRequired) {label.BeginInvoke(new DispTimeHandler(DispTime), Time, label, countDown); return;}
             string newText;
             int hrs = (int)(Time + 0.0001)/3600;
             double ftsecs = (Time + 0.0001) % 60.0;
             int minutes = ((int)(Time + 0.0001) - hrs*3600)/60;
 
             if (Time < 1.0) if (countDown) newText = "0.0"; else newText = Time.ToString("0.0000");
-                else if (expTime < 60.0) newText = Time.ToString("0.0");
+                else if (Time < 60.0) newText = Time.ToString("0.0");
                 else if (hrs == 0) newText = String.Format("{0:00}:{1:00.0}", minutes, ftsecs);
                 else newText = String.Format("{0:00}:{1:00}:{2:00}", hrs, minutes, ftsecs);
             label.Text = newText;
@@ -172,9 +184,11 @@ namespace Valvinex.Controls
             
         }
 
+        private delegate void DispTimeHandler(double Time, Control label, bool countDown);
+
         /// <summary>
-        /// This runs on a worker thread and sets Text directly, one step per second. AbortCountDown
-        /// is polled only once a second, so stopping takes up to a second.
+        /// This runs on a worker thread, one step per second, and shows each step through DispTime.
+        /// AbortCountDown is polled only once a second, so stopping takes up to a second.
         /// </summary>
         public void CountDownThread()
         {
@@ -198,9 +212,9 @@ namespace Valvinex.Controls
 
         public void StartCountDown(double pCountDown)
         {
-            // If a countdown is already running, only the remaining time is reset and no second
-            // thread is started.
-            if (myThread != null && myThread.IsAlive) {cd = pCountDown; return;}
+            // If a countdown is already running, only the remaining time is reset (and an abort
+            // not yet seen is taken back) and no second thread is started.
+            if (myThread != null && myThread.IsAlive) {cd = pCountDown; ACD = false; return;}
             CountDown = pCountDown;
             // Exposures of one second or less get no countdown thread.
             if (CountDown > 1.0 && CountDownLabel != null)

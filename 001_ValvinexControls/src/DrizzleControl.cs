@@ -63,6 +63,7 @@ namespace Valvinex.Controls
                 {
                     components.Dispose();
                 }
+                dd.Dispose();
             }
             base.Dispose( disposing );
         }

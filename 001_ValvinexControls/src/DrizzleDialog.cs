@@ -44,7 +44,7 @@ namespace Valvinex.Controls
 			}
 			catch
 			{
-				MessageBox.Show("Drizzle Dialog Error", "Background Image Missing");
+				MessageBox.Show("Background Image Missing", "Drizzle Dialog Error");
 			}
 		}
 
@@ -59,6 +59,8 @@ namespace Valvinex.Controls
 				{
 					components.Dispose();
 				}
+				if(background != null)
+					background.Dispose();
 			}
 			base.Dispose( disposing );
 		}

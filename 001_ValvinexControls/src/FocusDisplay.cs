@@ -66,6 +66,8 @@ namespace Valvinex.Controls
 				{
 					components.Dispose();
 				}
+				offScreenGfx.Dispose();
+				offScreenBmp.Dispose();
 			}
 			base.Dispose( disposing );
 		}

@@ -181,6 +181,8 @@ namespace Valvinex.Controls {
 				{
 					components.Dispose();
 				}
+				offScreenGfx.Dispose();
+				offScreenBmp.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -605,7 +607,7 @@ namespace Valvinex.Controls {
 				int[] tb = histoBoy.MonoTable;
 				Pen thePen = new Pen(SystemColors.InfoText);
 				Rectangle clientRect = histogramPanel.ClientRectangle;
-				this.PeakCount.Text = histoBoy.MaxMonoTableValue.ToString();
+				this.PeakCount.Text = histoBoy.MaxSlotValue.ToString();
 				this.MaxIntensity.Text = theMax.ToString();
 				this.MinIntensity.Text = theMin.ToString();
 				// Bar heights use a log10 scale, so the tallest bin fills the panel height.
@@ -646,10 +648,12 @@ namespace Valvinex.Controls {
 						offScreenGfx.DrawLine(Pens.Green, i, clientRect.Bottom, i, r);
 					}
 				}
+				thePen.Dispose();
 				graph.DrawImageUnscaled(offScreenBmp, 0, 0);
 			} else {
 				graph.Clear(SystemColors.GrayText);
 			}
+			graph.Dispose();
 		}
 
 		private void Minimum_ValueChanged(object sender, System.EventArgs e) {

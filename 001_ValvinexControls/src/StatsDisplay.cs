@@ -81,13 +81,9 @@ namespace Valvinex.Controls
 			curImage = image;
 			if (image != null)
 			{
-				if (roi != null)
-				{
-					// Without a region the statistics are not recomputed, so the text shows the
-					// values from the last run.
-					statBoy.ProcessImage(ref image, roi);
-					centroidBoy.ProcessImage(ref image, roi);
-				}
+				// Without a region both work on the whole image.
+				statBoy.ProcessImage(ref image, roi);
+				centroidBoy.ProcessImage(ref image, roi);
 				ROI r = roi;
 				if (r == null)
 					r = new ROI(0, 0, image.Width, image.Height, image.Width, image.Height);

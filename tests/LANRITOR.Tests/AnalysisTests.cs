@@ -212,6 +212,14 @@ namespace LANRITOR.Tests
 			Assert.Equal(new[] { 2, 9 }, new[] { stats.MinValue, stats.MaxValue });
 			Assert.Equal(5.0, stats.Avg, 6);
 			Assert.Equal(2.0, stats.StdDev, 6);
+
+			// The statistics panel shows the centroid of the star in its box.
+			StatsDisplay display = new StatsDisplay();
+			ValvinexImage spot = Spot(60.3, 50.6, 2, 20000);
+			display.ProcessImage(ref spot, new ROI(45, 38, 75, 66, 200, 150));
+			string text = Priv.Get<TextBox>(display, "dataText").Text;
+			Near(60.3, double.Parse(System.Text.RegularExpressions.Regex.Match(text, @"X Cent\t([\d.]+)").Groups[1].Value));
+			Near(50.6, double.Parse(System.Text.RegularExpressions.Regex.Match(text, @"Y Cent\t([\d.]+)").Groups[1].Value));
 		}
 	}
 }

@@ -81,6 +81,30 @@ namespace LANRITOR.Tests
 			Assert.Equal(1.0, inc.decExp(1.2), 6);
 		}
 
+		/// <summary>
+		/// A long exposure's countdown shows each second on the display's own thread, and closing the
+		/// display while it counts ends the countdown.
+		/// </summary>
+		[Fact]
+		public void CountDownStepsOnTheDisplaysThreadAndEndsWithIt()
+		{
+			Form form = new Form();
+			ClockDisplay cd = new ClockDisplay();
+			form.Controls.Add(cd);
+			form.Show();
+			var shown = new System.Collections.Generic.List<string>();
+			var threads = new System.Collections.Generic.List<int>();
+			cd.TextChanged += (o, e) => { shown.Add(cd.Text); threads.Add(Thread.CurrentThread.ManagedThreadId); };
+			cd.StartCountDown(2.5);
+			Ui.PumpUntil(() => shown.Contains("0.0100"), 6);
+			Assert.Equal(new[] { "2.5", "1.5", "0.0", "0.0100" }, shown.Distinct());
+			Assert.All(threads, t => Assert.Equal(Thread.CurrentThread.ManagedThreadId, t));
+
+			cd.StartCountDown(30);
+			form.Dispose();
+			Assert.False(Priv.Get<Thread>(cd, "myThread").IsAlive);
+		}
+
 		[Fact]
 		public void TakeDarksSavesOneAverageAtEachStepReplacingTheOldDarkOfThatStepForItsCameraAlone()
 		{
