@@ -193,7 +193,6 @@ namespace Valvinex.Controls
         public void CountDownThread()
         {
             cd = CountDown;
-            ACD = false;
             if (CountDownLabel != null) DispTime(cd, CountDownLabel, true);
             while (cd > 0.0 && !ACD)
             {
@@ -212,9 +211,12 @@ namespace Valvinex.Controls
 
         public void StartCountDown(double pCountDown)
         {
-            // If a countdown is already running, only the remaining time is reset (and an abort
-            // not yet seen is taken back) and no second thread is started.
-            if (myThread != null && myThread.IsAlive) {cd = pCountDown; ACD = false; return;}
+            // Cleared here, not in the thread, so an abort right after the start is not lost and
+            // one not yet seen by a running countdown is taken back.
+            ACD = false;
+            // If a countdown is already running, only the remaining time is reset and no second
+            // thread is started.
+            if (myThread != null && myThread.IsAlive) {cd = pCountDown; return;}
             CountDown = pCountDown;
             // Exposures of one second or less get no countdown thread.
             if (CountDown > 1.0 && CountDownLabel != null)

@@ -101,8 +101,10 @@ namespace LANRITOR.Tests
 			Assert.All(threads, t => Assert.Equal(Thread.CurrentThread.ManagedThreadId, t));
 
 			cd.StartCountDown(30);
+			DateTime closed = DateTime.Now;
 			form.Dispose();
 			Assert.False(Priv.Get<Thread>(cd, "myThread").IsAlive);
+			Assert.True((DateTime.Now - closed).TotalSeconds < 2.5);
 		}
 
 		[Fact]
