@@ -103,20 +103,29 @@ namespace LANRITOR.Tests
 			control.TheManager = manager;
 			manager.TheImager = imager;
 			manager.Images = new Crownwood.DotNetMagic.Controls.TabControl();
+			using Form form = new Form();
+			form.Controls.Add(control);
+			form.Show();
 			ListView list = Priv.Get<ListView>(control, "fileListView");
 			foreach (string f in files)
 				list.Items.Add(new ListViewItem(f));
 			Button start = Priv.Get<Button>(control, "StartStopButton");
 			ComboBox process = Priv.Get<ComboBox>(control, "ImageProcessComboBox");
 			process.SelectedIndex = 4;    // Deep Sky
+			// Clearing the process list for another object leaves none selected.
+			Priv.Get<ListBox>(control, "ImageProcListBox").SelectedIndex = -1;
 			Priv.Get<TextBox>(control, "ObjNameTextBox").Text = "Deep Sky";
+			List<int> barThreads = new List<int>();
+			Priv.Get<ProgressBar>(control, "zilonProgressBar").Invalidated += (o, e) => barThreads.Add(Thread.CurrentThread.ManagedThreadId);
 
 			Priv.Click(control, "StartStopButton_Click");
 			Assert.Equal("Stop", start.Text);
 			// The end of the run enables the process list again, after the chain is disposed.
-			for (int i = 0; i < 300 && !process.Enabled; i++)
-				Thread.Sleep(50);
-			Assert.Equal("Start", start.Text);
+			Ui.PumpUntil(() => process.Enabled, 15);
+			Ui.PumpUntil(() => start.Text == "Start", 5);
+			// The busy bar moves while the run goes, only ever on the panel's thread.
+			Assert.NotEmpty(barThreads);
+			Assert.All(barThreads, t => Assert.Equal(Thread.CurrentThread.ManagedThreadId, t));
 
 			// Settle 5 of 8 frames, so 3 are combined; the tab and the file carry one name.
 			Assert.StartsWith("3 Images", Priv.Get<Label>(control, "numImagesStatusLabel").Text);
@@ -127,6 +136,33 @@ namespace LANRITOR.Tests
 			Assert.InRange(c.XCentroid, 19.8, 20.2);
 			Assert.InRange(c.YCentroid, 13.8, 14.2);
 			Assert.InRange(Max(saved), 2600, 3300);     // one sharp star, not three smeared ones
+		}
+
+		/// <summary>Ends the chain for every frame, as a process may.</summary>
+		private class DropAll : IImageProcessable
+		{
+			public event RedisplayImageHandler OnRedisplay { add { } remove { } }
+			public event ProcessingCompleteHandler OnProcessComplete { add { } remove { } }
+			public event AImager.StatusHandler OnStatus { add { } remove { } }
+			public ValvinexImage LastImage { get { return null; } }
+			public int InitProcess() { return 0; }
+			public void ProcessImage(ref ValvinexImage image, ROI roi) { image = null; }
+		}
+
+		[Fact]
+		public void AFrameThatAPreProcessorDropsWhileAnImageIsTakenIsLeftOut()
+		{
+			FileImager imager = new FileImager();
+			ImageManagerControl manager = new ImageManagerControl();
+			manager.TheImager = imager;
+			manager.Images = new Crownwood.DotNetMagic.Controls.TabControl();
+			manager.TakeImageProcessorList = new System.Collections.ArrayList { new ContinSave("drop", ValvinexImage.FileType.float32, true) };
+			manager.CreateImageTab("drop", null);
+			manager.preProcAdd(new DropAll());
+			ValvinexImage frame = Stars(40, 30, 0, 20, 15, 2000);
+			typeof(AImager).GetProperty("CurrentImage").SetValue(imager, frame);
+			manager.ImageHandler(imager, new ImageEventArgs(frame));
+			Assert.Null(manager.CurrentPictureBox.Image);
 		}
 
 		[Fact]

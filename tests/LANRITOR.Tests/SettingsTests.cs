@@ -14,6 +14,7 @@ namespace LANRITOR.Tests
 			string site = "Site " + Guid.NewGuid().ToString("N");
 			string oldSite = new UserSettings().SiteName;
 			int oldSize = new UserSettings().TelescopeSize;
+			double oldTemp = new UserSettings().TempFeh;
 			string oldImages = new UserSettings().ImageDir, oldDarks = new UserSettings().DarkDir;
 			string tmp = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "set-" + Guid.NewGuid().ToString("N"));
 			try
@@ -25,6 +26,9 @@ namespace LANRITOR.Tests
 					// Folders typed that do not exist yet.
 					Priv.Get<TextBox>(dlg, "ImageDirTextBox").Text = System.IO.Path.Combine(tmp, "images");
 					Priv.Get<TextBox>(dlg, "DarkFramesTextBox").Text = System.IO.Path.Combine(tmp, "darks");
+					// The top of the Fahrenheit box lies a little above the top of the Celsius one.
+					Priv.Get<NumericUpDown>(dlg, "FehrTempUpDown").Value = 200;
+					Assert.Equal(93, Priv.Get<NumericUpDown>(dlg, "CelTempUpDown").Value);
 					Priv.Click(dlg, "OKButton_Click");
 				}
 				Assert.Equal(site, new UserSettings().SiteName);
@@ -43,6 +47,7 @@ namespace LANRITOR.Tests
 			{
 				new UserSettings().SiteName = oldSite;
 				new UserSettings().TelescopeSize = oldSize;
+				new UserSettings().TempFeh = oldTemp;
 				new UserSettings().ImageDir = oldImages;
 				new UserSettings().DarkDir = oldDarks;
 				if (System.IO.Directory.Exists(tmp))

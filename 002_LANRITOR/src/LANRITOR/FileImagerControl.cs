@@ -494,6 +494,7 @@ namespace LANRITOR
                 theManager.TakeImageProcessorList = iProcessCollection;
                 StartStopButton.Text = "Stop";
                 Thread zilon = new Thread(new ThreadStart(this.zilon));
+                zilon.IsBackground = true;
                 zilon.Start();
                 ImageProcessComboBox.Enabled = false;
                 ObjNameTextBox.Enabled = false;
@@ -542,23 +543,28 @@ namespace LANRITOR
         {
             if (lastCont != null)  lastCont.Visible = false;
             UserControl cont = (UserControl) ImageProcListBox.SelectedItem;
+            if (cont == null) return;
             cont.Parent = ImageProcessControlPanel;
             cont.Location = new System.Drawing.Point(0, 0);
             cont.Size = ImageProcessControlPanel.Size;
             cont.Visible = true;
             lastCont = cont;
         }
+        /// <summary>
+        /// Runs on its own thread; the button and the bar are read and set on the control's thread,
+        /// for as long as the control has its window.
+        /// </summary>
         public  void zilon()
         {
             int i = zilonProgressBar.Minimum;
-            while (StartStopButton.Text != "Start")
+            while (IsHandleCreated && (string)Invoke(new Func<string>(() => StartStopButton.Text)) != "Start")
             {
-                zilonProgressBar.Value = i;
+                Invoke(new MethodInvoker(() => zilonProgressBar.Value = i));
                 i += zilonProgressBar.Step;
                 if (i > zilonProgressBar.Maximum) i = zilonProgressBar.Minimum;
                 Thread.Sleep(200);
             }
-            zilonProgressBar.Value = 0;
+            if (IsHandleCreated) Invoke(new MethodInvoker(() => zilonProgressBar.Value = 0));
         }
 
         private void SaveOptionsButton_Click(object sender, System.EventArgs e)
@@ -575,13 +581,13 @@ namespace LANRITOR
         private delegate void CompleteImageingProcessDelegate();
         private void CompleteImageingProcess()
         {
-            StartStopButton.Text = "Start";
             if (theManager.CurrentPictureBox.InvokeRequired)
             {
                 theManager.CurrentPictureBox.BeginInvoke(
                     new CompleteImageingProcessDelegate(CompleteImageingProcess));
                 return;
             }
+            StartStopButton.Text = "Start";
             theImager.AbortImaging();
             theManager.StopTakingImage();
             theManager.sacCent = null;

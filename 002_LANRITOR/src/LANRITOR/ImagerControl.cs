@@ -626,6 +626,7 @@ namespace LANRITOR
         {
             if (lastCont != null)  lastCont.Visible = false;
             UserControl cont = (UserControl) ImageProcListBox.SelectedItem;
+            if (cont == null) return;
             cont.Parent = ImageProcessControlPanel;
             cont.Location = new System.Drawing.Point(0, 0);
             cont.Size = ImageProcessControlPanel.Size;

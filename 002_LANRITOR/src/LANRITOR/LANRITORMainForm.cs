@@ -53,6 +53,7 @@ namespace LANRITOR
 			histogramDisplay1.BackColor = this.focusDisplay1.BackColor = this.telescopeControl1.BackColor = this.leftTabControl.BackColor;
 			theImager = new DSI();
 			string[] dsiNames = theImager.ImagerList();
+			theImager.Dispose();
 			theImager = new CMos();
 			string[] CMosNames = theImager.ImagerList();
 			theImager.Dispose();

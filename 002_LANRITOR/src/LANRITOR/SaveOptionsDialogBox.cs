@@ -59,6 +59,8 @@ namespace LANRITOR
 		/// Copied from the check box only on OK, and it is not part of settings.TimeLaps.
 		/// </summary>
 		public bool SingleShot = false;
+		/// <summary>The manual stop check box as it was at the last OK.</summary>
+		private bool manualStop = false;
 
 		#region PreDefinedSelects
 		enum PreDefinedSelectsType
@@ -169,6 +171,10 @@ namespace LANRITOR
 			// returning the same strings that were added to the list.
 			SaveAllComboBox.SelectedItem = SaveTypeExt(settings.SaveType);
 			fileTypeComboBox.SelectedItem = settings.FileType;
+			// Set before the total time, which unchecking it would overwrite; the mode then sets
+			// again which boxes are on.
+			manualStopCheckBox.Checked = manualStop;
+			SaveAllComboBox_SelectedIndexChanged(null, null);
 
 			string str = settings.TimeLaps;
 			// Setting a NumericUpDown Value outside its Minimum..Maximum throws, so stored hours
@@ -706,6 +712,7 @@ namespace LANRITOR
 				// together.
 				settings.TimeLaps = string.Format("{0} {1} {2} {3} {4} {5} {6} {7} {8}", FrameTimeHours, FrameTimeMinutes, FrameTimeSeconds, WaitTimeHours, WaitTimeMinutes, WaitTimeSeconds, TotalTimeHours, TotalTimeMinutes, TotalTimeSeconds);
 				SingleShot = singleShotCheckBox.Checked;
+				manualStop = manualStopCheckBox.Checked;
 
 				this.DialogResult = DialogResult.OK;
 			}
@@ -719,8 +726,8 @@ namespace LANRITOR
 
 		private void CancelButton_Click(object sender, System.EventArgs e)
 		{
-			// Puts the controls back to the last accepted settings and SingleShot, so the next
-			// showing of this same dialog does not show the discarded edits.
+			// Puts the controls back to the last accepted settings, SingleShot and manual stop, so
+			// the next showing of this same dialog does not show the discarded edits.
 			LoadData();
 			this.DialogResult = DialogResult.Cancel;
 		}
@@ -815,6 +822,9 @@ namespace LANRITOR
 					PreDefinedComboBox.Enabled = TotalTimeFramesCountLabel.Enabled = TimeLapsePresetsLabel.Enabled =
 					ColonLabel1.Enabled = ColonLabel2.Enabled = ColonLabel3.Enabled = ColonLabel4.Enabled = ColonLabel5.Enabled = ColonLabel6.Enabled = false;
 			}
+			// A checked manual stop keeps the total time off in every mode.
+			if(manualStopCheckBox.Checked)
+				TotalTimeHoursUpDown.Enabled = TotalTimeMinutesUpDown.Enabled = TotalTimeSecondsUpDown.Enabled = false;
 
 			// Runs after the enable block for any mode, and replaces the file type text with a
 			// note about raw frames.
@@ -823,6 +833,8 @@ namespace LANRITOR
 				FileTypeDiscriptionLabel.Text = "Unprocessed imager frames, No color extraction, Dark subtracted if enabled";
 				FileTypeDiscriptionLabel.Enabled = true;
 			}
+			else if(fileTypeComboBox.SelectedItem != null)
+				fileTypeComboBox_SelectedIndexChanged(null, null);
 		}
 
 		private void PreDefinedComboBox_SelectedIndexChanged(object sender, System.EventArgs e)

@@ -152,6 +152,7 @@ namespace LANRITOR
 			this.DarkFramesTextBox.Size = new System.Drawing.Size(144, 22);
 			this.DarkFramesTextBox.TabIndex = 8;
 			this.DarkFramesTextBox.Text = "";
+			this.DarkFramesTextBox.Leave += new System.EventHandler(this.DarkFramesTextBox_Leave);
 			// 
 			// label2
 			// 
@@ -168,6 +169,7 @@ namespace LANRITOR
 			this.ImageDirTextBox.Size = new System.Drawing.Size(144, 22);
 			this.ImageDirTextBox.TabIndex = 6;
 			this.ImageDirTextBox.Text = "";
+			this.ImageDirTextBox.Leave += new System.EventHandler(this.ImageDirTextBox_Leave);
 			// 
 			// OKButton
 			// 
@@ -575,7 +577,8 @@ namespace LANRITOR
 		private void FehrTempUpDown_ValueChanged(object sender, System.EventArgs e)
 		{
 			double Cel = (5.0/9.0) * ((double)FehrTempUpDown.Value - 32.0);
-			CelTempUpDown.Value = (decimal) Cel;
+			// The Celsius box spans a little less than the Fahrenheit one, so Cel is kept inside it.
+			CelTempUpDown.Value = Math.Min(CelTempUpDown.Maximum, Math.Max(CelTempUpDown.Minimum, (decimal) Cel));
 		}
 
 		/// <summary>

@@ -982,9 +982,8 @@ namespace LANRITOR
                                 imagerComboBox.Items.Add(imCon.Name);
                         }
                         // Setting SelectedIndex raises SelectedIndexChanged, which attaches the
-                        // first listed imager. The count includes any manager that was left out of
-                        // the list.
-                        if(allManagers.Length > 1)
+                        // first listed imager.
+                        if(imagerComboBox.Items.Count > 0)
                         imagerComboBox.SelectedIndex = 0;
                     }
                     catch(Exception)

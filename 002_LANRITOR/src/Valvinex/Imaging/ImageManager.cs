@@ -148,10 +148,10 @@ namespace Valvinex.Imaging {
 				}
 			}
 			if (curROI != null) {
-				g.DrawRectangle(new Pen(Color.Red), Rect(curROI));
+				g.DrawRectangle(Pens.Red, Rect(curROI));
 			}
 			else if (bBlocking) {
-				g.DrawRectangle(new Pen(Color.Red), Rect(ptBeg, ptEnd));
+				g.DrawRectangle(Pens.Red, Rect(ptBeg, ptEnd));
 			}
 
 			if (m_Cent != null) {
@@ -251,7 +251,7 @@ namespace Valvinex.Imaging {
 			if (bBlocking) {
 				System.Drawing.Graphics g = livePictureBox.CreateGraphics();
 				rectBox = Rect(ptBeg, new Point(mea.X, mea.Y));
-				g.DrawRectangle(new Pen(Color.Red), rectBox);
+				g.DrawRectangle(Pens.Red, rectBox);
 				g.Dispose();
 				bBlocking = false;
 				bValidBox = true;
@@ -292,10 +292,10 @@ namespace Valvinex.Imaging {
 		public void PreviewWindowPaint(object sender, PaintEventArgs pea) {
 			Graphics g = pea.Graphics;
 			if (pvwROI != null) {
-				g.DrawRectangle(new Pen(Color.Red), Rect(pvwROI));
+				g.DrawRectangle(Pens.Red, Rect(pvwROI));
 			}
 			else if (bBlocking) {
-				g.DrawRectangle(new Pen(Color.Red), Rect(ptBeg, ptEnd));
+				g.DrawRectangle(Pens.Red, Rect(ptBeg, ptEnd));
 			}
 		}
 
@@ -319,7 +319,7 @@ namespace Valvinex.Imaging {
 				// Unlike the main window, this uses ptEnd as last set during the drag, not the
 				// release point.
 				rectBox = Rect(ptBeg, ptEnd);
-				g.DrawRectangle(new Pen(Color.Red), rectBox);
+				g.DrawRectangle(Pens.Red, rectBox);
 				g.Dispose();
 				bBlocking = false;
 				bValidBox = true;
@@ -423,7 +423,8 @@ namespace Valvinex.Imaging {
 					// InvalidCastException, and an empty list throws an out-of-range exception.
 					ContinSave contsave = (ContinSave) takeImageProcessorList[takeImageProcessorList.Count-1];
 					if (contsave != null) {
-						CurrentImageTab.Font = new Font(CurrentImageTab.Font, CurrentImageTab.Font.Style | FontStyle.Bold);
+						if (!CurrentImageTab.Font.Bold)
+							CurrentImageTab.Font = new Font(CurrentImageTab.Font, CurrentImageTab.Font.Style | FontStyle.Bold);
 						CurrentImageTab.Title = contsave.FileName;
 					}
 
@@ -496,34 +497,43 @@ namespace Valvinex.Imaging {
 
 		/// <summary>
 		/// These add and remove methods change the lists directly and do not hook OnRedisplay. Only
-		/// filters handed over through the list setters trigger redisplay.
+		/// filters handed over through the list setters trigger redisplay. They take the lock that
+		/// a frame holds while it goes through the lists.
 		/// </summary>
 		public void preProcAdd(IImageProcessable iProc) {
-			if (thePreImageProcessorList == null) {
-				thePreImageProcessorList = new ArrayList();
+			lock (this) {
+				if (thePreImageProcessorList == null) {
+					thePreImageProcessorList = new ArrayList();
+				}
+				thePreImageProcessorList.Add(iProc);
 			}
-			thePreImageProcessorList.Add(iProc);
 		}
 
 		public void preProcRemove(IImageProcessable iProc) {
-			if (thePreImageProcessorList == null) {
-				return;
+			lock (this) {
+				if (thePreImageProcessorList == null) {
+					return;
+				}
+				thePreImageProcessorList.Remove(iProc);
 			}
-			thePreImageProcessorList.Remove(iProc);
 		}
 
 		public void dispProcAdd(IImageProcessable iProc) {
-			if (theImageProcessorList == null) {
-				theImageProcessorList = new ArrayList();
+			lock (this) {
+				if (theImageProcessorList == null) {
+					theImageProcessorList = new ArrayList();
+				}
+				theImageProcessorList.Add(iProc);
 			}
-			theImageProcessorList.Add(iProc);
 		}
 
 		public void dispProcRemove(IImageProcessable iProc) {
-			if (theImageProcessorList == null) {
-				return;
+			lock (this) {
+				if (theImageProcessorList == null) {
+					return;
+				}
+				theImageProcessorList.Remove(iProc);
 			}
-			theImageProcessorList.Remove(iProc);
 		}
 
 

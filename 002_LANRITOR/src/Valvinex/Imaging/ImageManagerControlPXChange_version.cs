@@ -369,11 +369,11 @@ namespace Valvinex.Imaging
 				Point ptBeg = new Point(SclOffX(curROI.XMin),SclOffY(curROI.YMin));
 				Size szBox = new Size(Scl(curROI.XSize), Scl(curROI.YSize));
 
-				g.DrawRectangle(new Pen(Color.Red), new Rectangle(ptBeg, szBox));
+				g.DrawRectangle(Pens.Red, new Rectangle(ptBeg, szBox));
 			}
 			else if(bBlocking)
 			{
-				g.DrawRectangle(new Pen(Color.Red), Rect(ptBeg, ptEnd));
+				g.DrawRectangle(Pens.Red, Rect(ptBeg, ptEnd));
 			}
 			if(m_Cent!=null)
 			{
@@ -543,7 +543,7 @@ namespace Valvinex.Imaging
 
 				rectBox = Rect(ptBeg, new Point(mea.X, mea.Y));
 
-				g.DrawRectangle(new Pen(Color.Red), rectBox);
+				g.DrawRectangle(Pens.Red, rectBox);
 				g.Dispose();
 				bBlocking = false;
 				bValidBox = true;
@@ -659,7 +659,7 @@ namespace Valvinex.Imaging
 
 				rectBox = Rect(ptBeg, ptEnd);
 
-				g.DrawRectangle(new Pen(Color.Red), rectBox);
+				g.DrawRectangle(Pens.Red, rectBox);
 				g.Dispose();
 				bBlocking = false;
 				bValidBox = true;
@@ -794,7 +794,7 @@ namespace Valvinex.Imaging
 				// While an image is being taken, the saved stretch for the current image is
 				// applied before the take chain runs, so the chain works with the values the user
 				// chose for that tab.
-				if (TakingImage)
+				if (TakingImage && currentImage!=null)
 					SetStretchVals(currentImage, CurrentStretchVals);
 
 				ProcessImage(TakeImageProcessorList);
@@ -834,6 +834,9 @@ namespace Valvinex.Imaging
 				return;
 			}
 
+			// Taken as the frame thread takes it, so the frame is read whole, not while a chain
+			// works on it.
+			lock(this)
 			if(TakingImage && currentImage!=null)
 			{
 				// The current picture box gets its own copy of the bitmap. Its previous image is
@@ -848,7 +851,8 @@ namespace Valvinex.Imaging
 					ContinSave csave = (ContinSave) takeImageProcessorList[takeImageProcessorList.Count-1];
 					if(csave != null)
 					{
-						CurrentImageTab.Font = new Font(CurrentImageTab.Font, CurrentImageTab.Font.Style | FontStyle.Bold);
+						if(!CurrentImageTab.Font.Bold)
+							CurrentImageTab.Font = new Font(CurrentImageTab.Font, CurrentImageTab.Font.Style | FontStyle.Bold);
 						CurrentImageTab.Title = CurrentImageTab.Name = CurrentImageName;
 					}
 				}
@@ -1184,6 +1188,9 @@ namespace Valvinex.Imaging
 				else
 					return;
 
+				// The copy shown before is the box's own, so it is freed.
+				if(CurrentPictureBox.Image!=null)
+					CurrentPictureBox.Image.Dispose();
 				CurrentPictureBox.Image = newBitmap;
 				CurrentPictureBox.Refresh();
 				if(source is UserControl)
