@@ -57,7 +57,7 @@ namespace Valvinex.Controls
         protected override void Dispose( bool disposing )
         {
             // A running countdown is stopped first, so it writes nothing to the closed control.
-            if (disposing && myThread != null) {ACD = true; myThread.Join();}
+            if (disposing && myThread != null) {AbortCountDown(); myThread.Join();}
             base.Dispose( disposing );
         }
 
@@ -66,7 +66,7 @@ namespace Valvinex.Controls
         /// </summary>
         protected override void OnHandleDestroyed(EventArgs e)
         {
-            if (myThread != null) {ACD = true; myThread.Join();}
+            if (myThread != null) {AbortCountDown(); myThread.Join();}
             base.OnHandleDestroyed(e);
         }
 

@@ -10,8 +10,42 @@ using Xunit;
 
 namespace LANRITOR.Tests
 {
-	public class ImageTests
+	/// <summary>
+	/// Each test gets a fresh temporary folder; the image settings and the main form's chip number
+	/// are put back after it.
+	/// </summary>
+	public class ImageTests : IDisposable
 	{
+		private const BindingFlags Statics = BindingFlags.NonPublic | BindingFlags.Static;
+		private readonly UserSettings settings = new UserSettings();
+		private readonly string oldDir, tmp, dir;
+		private readonly ValvinexImage.FileType oldType;
+
+		public ImageTests()
+		{
+			oldDir = settings.ImageDir;
+			oldType = settings.FileType;
+			tmp = Path.Combine(Path.GetTempPath(), "img-" + Guid.NewGuid().ToString("N"));
+			dir = Path.Combine(tmp, "saved");
+			Directory.CreateDirectory(dir);
+		}
+
+		public void Dispose()
+		{
+			typeof(LANRITORMainForm).GetField("forceChipNum", Statics).SetValue(null, false);
+			settings.ImageDir = oldDir;
+			settings.FileType = oldType;
+			Directory.Delete(tmp, true);
+		}
+
+		/// <summary>The main form as started with a chip number, so no dialog asks for camera names.</summary>
+		private static LANRITORMainForm MainForm()
+		{
+			typeof(LANRITORMainForm).GetField("forceChipNum", Statics).SetValue(null, true);
+			typeof(LANRITORMainForm).GetField("chipNum", Statics).SetValue(null, "1");
+			return new LANRITORMainForm();
+		}
+
 		private static ValvinexImage Ramp(int planes, int max)
 		{
 			ValvinexImage image = new ValvinexImage(6, 4, planes, max);
@@ -29,59 +63,44 @@ namespace LANRITOR.Tests
 		[Fact]
 		public void SavedFilesOpenAgainWithTheSamePixels()
 		{
-			UserSettings settings = new UserSettings();
-			string oldDir = settings.ImageDir;
-			ValvinexImage.FileType oldType = settings.FileType;
-			string tmp = Path.Combine(Path.GetTempPath(), "img-" + Guid.NewGuid().ToString("N"));
-			string dir = Path.Combine(tmp, "saved");
-			Directory.CreateDirectory(dir);
-			try
+			settings.ImageDir = dir;
+			ValvinexImage colour = Ramp(3, 255), mono = Ramp(1, 65535);
+			colour.Planes[1][5] = 12.25f;
+			ImageManagerControl man = new ImageManagerControl();
+			man.Images = new Crownwood.DotNetMagic.Controls.TabControl();
+			man.CreateImageTab("col", colour);
+			man.CreateImageTab("mono", mono);
+			// The path the manager saves to; the same string opens it, with or without MONO_IOMAP.
+			Func<string, string> saved = name => dir + "\\" + name + ".fit";
+
+			settings.FileType = ValvinexImage.FileType.PNG;
+			man.SaveImage("col");
+			ValvinexImage png = new ValvinexImage(dir + "\\col.png");
+			Assert.Equal(3, png.Planes.Length);
+			Assert.Equal(255, png.MaxIntensity);
+			Assert.Equal(new float[] { 74, 12, 202 }, new[] { png.Planes[0][2], png.Planes[1][5], png.Planes[2][0] });
+
+			settings.FileType = ValvinexImage.FileType.float32;
+			man.SaveImage("col");
+			string[] colours = { "col_R", "col_G", "col_B" };
+			for (int p = 0; p < 3; p++)
 			{
-				settings.ImageDir = dir;
-				ValvinexImage colour = Ramp(3, 255), mono = Ramp(1, 65535);
-				colour.Planes[1][5] = 12.25f;
-				ImageManagerControl man = new ImageManagerControl();
-				man.Images = new Crownwood.DotNetMagic.Controls.TabControl();
-				man.CreateImageTab("col", colour);
-				man.CreateImageTab("mono", mono);
-				// The path the manager saves to; the same string opens it, with or without MONO_IOMAP.
-				Func<string, string> saved = name => dir + "\\" + name + ".fit";
-
-				settings.FileType = ValvinexImage.FileType.PNG;
-				man.SaveImage("col");
-				ValvinexImage png = new ValvinexImage(dir + "\\col.png");
-				Assert.Equal(3, png.Planes.Length);
-				Assert.Equal(255, png.MaxIntensity);
-				Assert.Equal(new float[] { 74, 12, 202 }, new[] { png.Planes[0][2], png.Planes[1][5], png.Planes[2][0] });
-
-				settings.FileType = ValvinexImage.FileType.float32;
-				man.SaveImage("col");
-				string[] colours = { "col_R", "col_G", "col_B" };
-				for (int p = 0; p < 3; p++)
-				{
-					ValvinexImage plane = new ValvinexImage(saved(colours[p]));
-					Assert.Single(plane.Planes);
-					Assert.Equal(colour.Planes[p], plane.Planes[0]);
-					Assert.Equal(255, plane.MaxIntensity);
-				}
-
-				settings.FileType = ValvinexImage.FileType.gray32;
-				man.SaveImage("col");
-				Assert.Equal(colour.Luminance(), new ValvinexImage(saved("col")).Planes[0]);
-
-				settings.FileType = ValvinexImage.FileType.int16;
-				man.SaveImage("mono");
-				ValvinexImage back = new ValvinexImage(saved("mono"));
-				Assert.Equal(mono.Planes[0], back.Planes[0]);
-				Assert.Equal(65535, back.MaxIntensity);
-				Assert.Equal(new[] { 6, 4 }, new[] { back.Width, back.Height });
+				ValvinexImage plane = new ValvinexImage(saved(colours[p]));
+				Assert.Single(plane.Planes);
+				Assert.Equal(colour.Planes[p], plane.Planes[0]);
+				Assert.Equal(255, plane.MaxIntensity);
 			}
-			finally
-			{
-				settings.ImageDir = oldDir;
-				settings.FileType = oldType;
-				Directory.Delete(tmp, true);
-			}
+
+			settings.FileType = ValvinexImage.FileType.gray32;
+			man.SaveImage("col");
+			Assert.Equal(colour.Luminance(), new ValvinexImage(saved("col")).Planes[0]);
+
+			settings.FileType = ValvinexImage.FileType.int16;
+			man.SaveImage("mono");
+			ValvinexImage back = new ValvinexImage(saved("mono"));
+			Assert.Equal(mono.Planes[0], back.Planes[0]);
+			Assert.Equal(65535, back.MaxIntensity);
+			Assert.Equal(new[] { 6, 4 }, new[] { back.Width, back.Height });
 		}
 
 		/// <summary>
@@ -91,16 +110,7 @@ namespace LANRITOR.Tests
 		[Fact]
 		public void AnOpenedImageIsDrawnAndSavedWithItsHistogramsStretch()
 		{
-			UserSettings settings = new UserSettings();
-			string oldDir = settings.ImageDir;
-			ValvinexImage.FileType oldType = settings.FileType;
-			string tmp = Path.Combine(Path.GetTempPath(), "img-" + Guid.NewGuid().ToString("N"));
-			string dir = Path.Combine(tmp, "saved");
-			Directory.CreateDirectory(dir);
-			const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
-			typeof(LANRITORMainForm).GetField("forceChipNum", statics).SetValue(null, true);
-			typeof(LANRITORMainForm).GetField("chipNum", statics).SetValue(null, "1");
-			LANRITORMainForm form = new LANRITORMainForm();
+			LANRITORMainForm form = MainForm();
 			try
 			{
 				form.Show();
@@ -130,10 +140,6 @@ namespace LANRITOR.Tests
 			finally
 			{
 				form.Dispose();
-				typeof(LANRITORMainForm).GetField("forceChipNum", statics).SetValue(null, false);
-				settings.ImageDir = oldDir;
-				settings.FileType = oldType;
-				Directory.Delete(tmp, true);
 			}
 		}
 
@@ -141,10 +147,7 @@ namespace LANRITOR.Tests
 		[Fact]
 		public void ClosingTheSelectedImageShowsTheNextOne()
 		{
-			const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
-			typeof(LANRITORMainForm).GetField("forceChipNum", statics).SetValue(null, true);
-			typeof(LANRITORMainForm).GetField("chipNum", statics).SetValue(null, "1");
-			LANRITORMainForm form = new LANRITORMainForm();
+			LANRITORMainForm form = MainForm();
 			try
 			{
 				form.Show();
@@ -169,7 +172,6 @@ namespace LANRITOR.Tests
 			finally
 			{
 				form.Dispose();
-				typeof(LANRITORMainForm).GetField("forceChipNum", statics).SetValue(null, false);
 			}
 		}
 
@@ -196,25 +198,16 @@ namespace LANRITOR.Tests
 		[Fact]
 		public void UnreadableFilesThrow()
 		{
-			string tmp = Path.Combine(Path.GetTempPath(), "img-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(tmp);
-			try
-			{
-				File.WriteAllText(Path.Combine(tmp, "notes.png"), "not a picture");
-				File.WriteAllText(Path.Combine(tmp, "notes.fit"), "SIMPLE  = F");
-				// A FITS file cut short inside its data.
-				Ramp(1, 65535).SaveToFile(Path.Combine(tmp, "whole.fit"), ValvinexImage.FileType.int16);
-				byte[] whole = File.ReadAllBytes(Path.Combine(tmp, "whole.fit"));
-				Array.Resize(ref whole, 2880 + 20);
-				File.WriteAllBytes(Path.Combine(tmp, "cut.fit"), whole);
+			File.WriteAllText(Path.Combine(tmp, "notes.png"), "not a picture");
+			File.WriteAllText(Path.Combine(tmp, "notes.fit"), "SIMPLE  = F");
+			// A FITS file cut short inside its data.
+			Ramp(1, 65535).SaveToFile(Path.Combine(tmp, "whole.fit"), ValvinexImage.FileType.int16);
+			byte[] whole = File.ReadAllBytes(Path.Combine(tmp, "whole.fit"));
+			Array.Resize(ref whole, 2880 + 20);
+			File.WriteAllBytes(Path.Combine(tmp, "cut.fit"), whole);
 
-				foreach (string name in new[] { "notes.png", "notes.fit", "cut.fit", "missing.fit" })
-					Assert.ThrowsAny<Exception>(() => new ValvinexImage(Path.Combine(tmp, name)));
-			}
-			finally
-			{
-				Directory.Delete(tmp, true);
-			}
+			foreach (string name in new[] { "notes.png", "notes.fit", "cut.fit", "missing.fit" })
+				Assert.ThrowsAny<Exception>(() => new ValvinexImage(Path.Combine(tmp, name)));
 		}
 	}
 }
