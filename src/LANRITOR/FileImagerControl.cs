@@ -21,7 +21,7 @@ namespace LANRITOR
         private System.Windows.Forms.Label FileSaveInfoLabel;
         private System.Windows.Forms.Button SaveOptionsButton;
         private System.Windows.Forms.Label label6;
-        private System.Windows.Forms.ProgressBar zilonProgressBar;
+        private System.Windows.Forms.ProgressBar busyProgressBar;
         private System.Windows.Forms.ComboBox ImageProcessComboBox;
         private System.Windows.Forms.ListBox ImageProcListBox;
         private System.Windows.Forms.Button StartStopButton;
@@ -186,7 +186,7 @@ namespace LANRITOR
             this.FileSaveInfoLabel = new System.Windows.Forms.Label();
             this.SaveOptionsButton = new System.Windows.Forms.Button();
             this.label6 = new System.Windows.Forms.Label();
-            this.zilonProgressBar = new System.Windows.Forms.ProgressBar();
+            this.busyProgressBar = new System.Windows.Forms.ProgressBar();
             this.ImageProcessComboBox = new System.Windows.Forms.ComboBox();
             this.ImageProcListBox = new System.Windows.Forms.ListBox();
             this.StartStopButton = new System.Windows.Forms.Button();
@@ -243,12 +243,12 @@ namespace LANRITOR
             this.label6.TabIndex = 52;
             this.label6.Text = "Image Process";
             // 
-            // zilonProgressBar
+            // busyProgressBar
             // 
-            this.zilonProgressBar.Location = new System.Drawing.Point(784, 72);
-            this.zilonProgressBar.Name = "zilonProgressBar";
-            this.zilonProgressBar.Size = new System.Drawing.Size(72, 16);
-            this.zilonProgressBar.TabIndex = 51;
+            this.busyProgressBar.Location = new System.Drawing.Point(784, 72);
+            this.busyProgressBar.Name = "busyProgressBar";
+            this.busyProgressBar.Size = new System.Drawing.Size(72, 16);
+            this.busyProgressBar.TabIndex = 51;
             // 
             // ImageProcessComboBox
             // 
@@ -357,7 +357,7 @@ namespace LANRITOR
             this.Controls.Add(this.FileSaveInfoLabel);
             this.Controls.Add(this.SaveOptionsButton);
             this.Controls.Add(this.label6);
-            this.Controls.Add(this.zilonProgressBar);
+            this.Controls.Add(this.busyProgressBar);
             this.Controls.Add(this.ImageProcessComboBox);
             this.Controls.Add(this.ImageProcListBox);
             this.Controls.Add(this.StartStopButton);
@@ -493,9 +493,9 @@ namespace LANRITOR
                 theManager.CreateImageTab(ObjNameTextBox.Text,null);
                 theManager.TakeImageProcessorList = iProcessCollection;
                 StartStopButton.Text = "Stop";
-                Thread zilon = new Thread(new ThreadStart(this.zilon));
-                zilon.IsBackground = true;
-                zilon.Start();
+                Thread busyThread = new Thread(new ThreadStart(this.RunBusyBar));
+                busyThread.IsBackground = true;
+                busyThread.Start();
                 ImageProcessComboBox.Enabled = false;
                 ObjNameTextBox.Enabled = false;
                 DisableControls();
@@ -554,17 +554,17 @@ namespace LANRITOR
         /// Runs on its own thread; the button and the bar are read and set on the control's thread,
         /// for as long as the control has its window.
         /// </summary>
-        public  void zilon()
+        public  void RunBusyBar()
         {
-            int i = zilonProgressBar.Minimum;
+            int i = busyProgressBar.Minimum;
             while (IsHandleCreated && (string)Invoke(new Func<string>(() => StartStopButton.Text)) != "Start")
             {
-                Invoke(new MethodInvoker(() => zilonProgressBar.Value = i));
-                i += zilonProgressBar.Step;
-                if (i > zilonProgressBar.Maximum) i = zilonProgressBar.Minimum;
+                Invoke(new MethodInvoker(() => busyProgressBar.Value = i));
+                i += busyProgressBar.Step;
+                if (i > busyProgressBar.Maximum) i = busyProgressBar.Minimum;
                 Thread.Sleep(200);
             }
-            if (IsHandleCreated) Invoke(new MethodInvoker(() => zilonProgressBar.Value = 0));
+            if (IsHandleCreated) Invoke(new MethodInvoker(() => busyProgressBar.Value = 0));
         }
 
         private void SaveOptionsButton_Click(object sender, System.EventArgs e)

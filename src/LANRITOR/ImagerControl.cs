@@ -23,7 +23,7 @@ namespace LANRITOR
         private System.Windows.Forms.Label FileSaveInfoLabel;
         private System.Windows.Forms.Button SaveOptionsButton;
         private System.Windows.Forms.Label label6;
-        private System.Windows.Forms.ProgressBar zilonProgressBar;
+        private System.Windows.Forms.ProgressBar busyProgressBar;
         private System.Windows.Forms.ComboBox ImageProcessComboBox;
         private System.Windows.Forms.ListBox ImageProcListBox;
         private System.Windows.Forms.Button StartStopButton;
@@ -35,7 +35,7 @@ namespace LANRITOR
         private IndicatorButton longExpIndicatorButton;
         private ClockDisplay longExpClockDisplay;
         private System.Windows.Forms.Label statusLabel;
-        private System.Windows.Forms.Timer zilonTimer;
+        private System.Windows.Forms.Timer busyTimer;
 
         private System.DateTime imageStartTime;
         ShftAndComb shiftAndCombFilter;
@@ -245,7 +245,7 @@ namespace LANRITOR
             this.FileSaveInfoLabel = new System.Windows.Forms.Label();
             this.SaveOptionsButton = new System.Windows.Forms.Button();
             this.label6 = new System.Windows.Forms.Label();
-            this.zilonProgressBar = new System.Windows.Forms.ProgressBar();
+            this.busyProgressBar = new System.Windows.Forms.ProgressBar();
             this.ImageProcessComboBox = new System.Windows.Forms.ComboBox();
             this.ImageProcListBox = new System.Windows.Forms.ListBox();
             this.StartStopButton = new System.Windows.Forms.Button();
@@ -257,7 +257,7 @@ namespace LANRITOR
             this.longExpIndicatorButton = new Valvinex.Controls.IndicatorButton();
             this.longExpClockDisplay = new Valvinex.Controls.ClockDisplay();
             this.statusLabel = new System.Windows.Forms.Label();
-            this.zilonTimer = new System.Windows.Forms.Timer(this.components);
+            this.busyTimer = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
             // imageQualityStatusLabel
@@ -303,12 +303,12 @@ namespace LANRITOR
             this.label6.TabIndex = 52;
             this.label6.Text = "Image Process";
             // 
-            // zilonProgressBar
+            // busyProgressBar
             // 
-            this.zilonProgressBar.Location = new System.Drawing.Point(784, 72);
-            this.zilonProgressBar.Name = "zilonProgressBar";
-            this.zilonProgressBar.Size = new System.Drawing.Size(72, 16);
-            this.zilonProgressBar.TabIndex = 51;
+            this.busyProgressBar.Location = new System.Drawing.Point(784, 72);
+            this.busyProgressBar.Name = "busyProgressBar";
+            this.busyProgressBar.Size = new System.Drawing.Size(72, 16);
+            this.busyProgressBar.TabIndex = 51;
             // 
             // ImageProcessComboBox
             // 
@@ -402,10 +402,10 @@ namespace LANRITOR
             this.statusLabel.TabIndex = 61;
             this.statusLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // zilonTimer
+            // busyTimer
             // 
-            this.zilonTimer.Interval = 200;
-            this.zilonTimer.Tick += new System.EventHandler(this.zilonTimer_Tick);
+            this.busyTimer.Interval = 200;
+            this.busyTimer.Tick += new System.EventHandler(this.busyTimer_Tick);
             // 
             // ImagerControl
             // 
@@ -419,7 +419,7 @@ namespace LANRITOR
             this.Controls.Add(this.FileSaveInfoLabel);
             this.Controls.Add(this.SaveOptionsButton);
             this.Controls.Add(this.label6);
-            this.Controls.Add(this.zilonProgressBar);
+            this.Controls.Add(this.busyProgressBar);
             this.Controls.Add(this.ImageProcessComboBox);
             this.Controls.Add(this.ImageProcListBox);
             this.Controls.Add(this.StartStopButton);
@@ -578,7 +578,7 @@ namespace LANRITOR
                 theManager.TakeImageProcessorList = iProcessCollection;
                 theManager.CreateImageTab(ObjNameTextBox.Text,null);
                 StartStopButton.Text = "Stop";
-                zilonTimer.Start();
+                busyTimer.Start();
                 ImageProcessComboBox.Enabled = false;
                 ObjNameTextBox.Enabled = false;
                 DisableControls();
@@ -633,10 +633,10 @@ namespace LANRITOR
             cont.Visible = true;
             lastCont = cont;
         }
-        private void zilonTimer_Tick(object sender, System.EventArgs e)
+        private void busyTimer_Tick(object sender, System.EventArgs e)
         {
-            int i = zilonProgressBar.Value + zilonProgressBar.Step;
-            zilonProgressBar.Value = i > zilonProgressBar.Maximum ? zilonProgressBar.Minimum : i;
+            int i = busyProgressBar.Value + busyProgressBar.Step;
+            busyProgressBar.Value = i > busyProgressBar.Maximum ? busyProgressBar.Minimum : i;
         }
 
         private void SaveOptionsButton_Click(object sender, System.EventArgs e)
@@ -662,8 +662,8 @@ namespace LANRITOR
             if (!Busy)
                 return;
             StartStopButton.Text = "Start";
-            zilonTimer.Stop();
-            zilonProgressBar.Value = zilonProgressBar.Minimum;
+            busyTimer.Stop();
+            busyProgressBar.Value = busyProgressBar.Minimum;
             longExpClockDisplay.AbortCountDown();
             theImager.AbortImaging();
             theManager.StopTakingImage();

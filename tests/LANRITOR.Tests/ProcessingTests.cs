@@ -116,7 +116,7 @@ namespace LANRITOR.Tests
 			Priv.Get<ListBox>(control, "ImageProcListBox").SelectedIndex = -1;
 			Priv.Get<TextBox>(control, "ObjNameTextBox").Text = "Deep Sky";
 			List<int> barThreads = new List<int>();
-			Priv.Get<ProgressBar>(control, "zilonProgressBar").Invalidated += (o, e) => barThreads.Add(Thread.CurrentThread.ManagedThreadId);
+			Priv.Get<ProgressBar>(control, "busyProgressBar").Invalidated += (o, e) => barThreads.Add(Thread.CurrentThread.ManagedThreadId);
 
 			Priv.Click(control, "StartStopButton_Click");
 			Assert.Equal("Stop", start.Text);

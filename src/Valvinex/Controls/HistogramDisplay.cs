@@ -20,7 +20,7 @@ namespace Valvinex.Controls {
 		private System.Windows.Forms.TrackBar LoStretch;
 		private System.Windows.Forms.TrackBar HiStretch;
         private System.Windows.Forms.Panel histogramPanel;
-		private System.Windows.Forms.CheckBox LogCheckbox;
+		private System.Windows.Forms.CheckBox AutoStretchCheckbox;
         private System.Windows.Forms.Label MaxIntensity;
         private System.Windows.Forms.NumericUpDown Minimum;
         private System.Windows.Forms.NumericUpDown Maximum;
@@ -58,7 +58,7 @@ namespace Valvinex.Controls {
 			this.theImage = null;
             this.LoStretch.Scroll += new EventHandler(this.trackBar_Scroll);
             this.HiStretch.Scroll += new EventHandler(this.trackBar_Scroll);
-			this.LogCheckbox.CheckedChanged += new EventHandler(CheckChangedHandler);
+			this.AutoStretchCheckbox.CheckedChanged += new EventHandler(CheckChangedHandler);
 			// The high point starts at the top of the slider range, so a new panel shows the full
 			// scale with nothing clipped.
 			this.HiStretch.Value = this.hiStretchNum = this.HiStretch.Maximum;
@@ -121,10 +121,10 @@ namespace Valvinex.Controls {
 		/// </summary>
 		public bool AutoStretch{
 			get{
-				return this.LogCheckbox.Checked;
+				return this.AutoStretchCheckbox.Checked;
 			}
 			set{
-				this.LogCheckbox.Checked = value;
+				this.AutoStretchCheckbox.Checked = value;
 				CheckAutoStretch();
 				reDisplayImage();
 			}
@@ -193,7 +193,7 @@ namespace Valvinex.Controls {
 			this.LoStretch = new System.Windows.Forms.TrackBar();
 			this.HiStretch = new System.Windows.Forms.TrackBar();
 			this.histogramPanel = new System.Windows.Forms.Panel();
-			this.LogCheckbox = new System.Windows.Forms.CheckBox();
+			this.AutoStretchCheckbox = new System.Windows.Forms.CheckBox();
 			this.MaxIntensity = new System.Windows.Forms.Label();
 			this.Minimum = new System.Windows.Forms.NumericUpDown();
 			this.Maximum = new System.Windows.Forms.NumericUpDown();
@@ -262,17 +262,17 @@ namespace Valvinex.Controls {
 			this.histogramPanel.Size = new System.Drawing.Size(120, 72);
 			this.histogramPanel.TabIndex = 7;
 			// 
-			// LogCheckbox
+			// AutoStretchCheckbox
 			// 
-			this.LogCheckbox.Checked = true;
-			this.LogCheckbox.CheckState = System.Windows.Forms.CheckState.Checked;
-			this.LogCheckbox.Location = new System.Drawing.Point(8, 176);
-			this.LogCheckbox.Name = "LogCheckbox";
-			this.LogCheckbox.Size = new System.Drawing.Size(72, 32);
-			this.LogCheckbox.TabIndex = 8;
-			this.LogCheckbox.Text = "Auto Contrast";
-			this.LogCheckbox.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
-			this.LogCheckbox.CheckedChanged += new System.EventHandler(this.LogCheckbox_CheckedChanged);
+			this.AutoStretchCheckbox.Checked = true;
+			this.AutoStretchCheckbox.CheckState = System.Windows.Forms.CheckState.Checked;
+			this.AutoStretchCheckbox.Location = new System.Drawing.Point(8, 176);
+			this.AutoStretchCheckbox.Name = "AutoStretchCheckbox";
+			this.AutoStretchCheckbox.Size = new System.Drawing.Size(72, 32);
+			this.AutoStretchCheckbox.TabIndex = 8;
+			this.AutoStretchCheckbox.Text = "Auto Contrast";
+			this.AutoStretchCheckbox.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.AutoStretchCheckbox.CheckedChanged += new System.EventHandler(this.AutoStretchCheckbox_CheckedChanged);
 			// 
 			// MaxIntensity
 			// 
@@ -388,7 +388,7 @@ namespace Valvinex.Controls {
 			this.Controls.Add(this.Maximum);
 			this.Controls.Add(this.Minimum);
 			this.Controls.Add(this.MaxIntensity);
-			this.Controls.Add(this.LogCheckbox);
+			this.Controls.Add(this.AutoStretchCheckbox);
 			this.Controls.Add(this.histogramPanel);
 			this.Controls.Add(this.HiStretch);
 			this.Controls.Add(this.LoStretch);
@@ -501,7 +501,7 @@ namespace Valvinex.Controls {
 				// The histogram must be built before CheckAutoStretch reads its MonoTable.
 				this.histoBoy.ProcessImage(ref theImage, null);;
 			
-				theImage.AutoStretch = LogCheckbox.Checked;
+				theImage.AutoStretch = AutoStretchCheckbox.Checked;
 				theImage.AutoStretchVal = (int)autoStretchUpDown.Value;
 				// Maps the 1 to 50 box onto a gamma of 1.0 to 5.9 in steps of 0.1, so a box value
 				// of 11 gives 2.0.
@@ -521,7 +521,7 @@ namespace Valvinex.Controls {
 			if(this.LastImage != null){
 				npix = this.LastImage.Width * this.LastImage.Height;
 			}
-			if(LogCheckbox.Checked && theImage != null){
+			if(AutoStretchCheckbox.Checked && theImage != null){
 				// Each level sets how many pixels may be clipped at each end. Levels 6 to 10 scale
 				// with image size: at 640x480 (307200 pixels), level 10 clips 15360 pixels at each
 				// end. Levels 1 to 4 use fixed counts.
@@ -679,10 +679,10 @@ namespace Valvinex.Controls {
 			Invalidate(false);
 		}
 
-		private void LogCheckbox_CheckedChanged(object sender, System.EventArgs e) {
+		private void AutoStretchCheckbox_CheckedChanged(object sender, System.EventArgs e) {
 			CheckAutoStretch();
 			if(theImage != null) {
-                this.theImage.AutoStretch = this.LogCheckbox.Checked;
+                this.theImage.AutoStretch = this.AutoStretchCheckbox.Checked;
                 reDisplayImage();
             }
 		}
@@ -693,10 +693,10 @@ namespace Valvinex.Controls {
 
 		/// <summary>
 		/// Choosing a strength always switches auto contrast on. That change can also fire
-		/// LogCheckbox_CheckedChanged.
+		/// AutoStretchCheckbox_CheckedChanged.
 		/// </summary>
 		private void autoStretchUpDown_ValueChanged(object sender, System.EventArgs e) {
-			this.LogCheckbox.Checked = true;
+			this.AutoStretchCheckbox.Checked = true;
 			CheckAutoStretch();
 			if(theImage != null) {
                 this.theImage.AutoStretchVal = (int)autoStretchUpDown.Value;
@@ -722,7 +722,7 @@ namespace Valvinex.Controls {
 		}
 
 		private void CancelAutoStretch(object sender, MouseEventArgs e) {
-			this.LogCheckbox.Checked = false;		
+			this.AutoStretchCheckbox.Checked = false;		
 		}
 
 

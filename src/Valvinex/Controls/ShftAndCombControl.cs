@@ -16,7 +16,7 @@ namespace Valvinex.Controls
 		private ShftAndCombControl.MyNumericUpDown evalUpDown;
 		private System.Windows.Forms.Label label1;
 		private ShftAndCombControl.MyNumericUpDown qualityUpDown;
-		private System.Windows.Forms.CheckBox evalOnlyCheckBox;
+		private System.Windows.Forms.CheckBox combineCheckBox;
 		private Valvinex.Imaging.ShftAndComb sac;
 		/// <summary> 
 		/// Required designer variable.
@@ -42,7 +42,7 @@ namespace Valvinex.Controls
 				this.Name = sac.Name;
 				// The box is labelled "Combine", so ticked means combine; it shows the inverse of
 				// EvalOnly.
-				evalOnlyCheckBox.Checked = !sac.EvalOnly;
+				combineCheckBox.Checked = !sac.EvalOnly;
 			}
 		}
 		public ShftAndCombControl(Valvinex.Imaging.ShftAndComb thesac)
@@ -77,7 +77,7 @@ namespace Valvinex.Controls
 			this.evalUpDown = new ShftAndCombControl.MyNumericUpDown();
 			this.label1 = new System.Windows.Forms.Label();
 			this.qualityUpDown = new ShftAndCombControl.MyNumericUpDown();
-			this.evalOnlyCheckBox = new System.Windows.Forms.CheckBox();
+			this.combineCheckBox = new System.Windows.Forms.CheckBox();
 			((System.ComponentModel.ISupportInitialize)(this.evalUpDown)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.qualityUpDown)).BeginInit();
 			this.SuspendLayout();
@@ -136,19 +136,19 @@ namespace Valvinex.Controls
 																		0});
 			this.qualityUpDown.ValueChanged += new System.EventHandler(this.qualityUpDown_ValueChanged);
 			// 
-			// evalOnlyCheckBox
+			// combineCheckBox
 			// 
-			this.evalOnlyCheckBox.ForeColor = System.Drawing.SystemColors.HighlightText;
-			this.evalOnlyCheckBox.Location = new System.Drawing.Point(64, 56);
-			this.evalOnlyCheckBox.Name = "evalOnlyCheckBox";
-			this.evalOnlyCheckBox.Size = new System.Drawing.Size(72, 16);
-			this.evalOnlyCheckBox.TabIndex = 11;
-			this.evalOnlyCheckBox.Text = "Combine";
-			this.evalOnlyCheckBox.CheckedChanged += new System.EventHandler(this.evalOnlyCheckBox_CheckedChanged);
+			this.combineCheckBox.ForeColor = System.Drawing.SystemColors.HighlightText;
+			this.combineCheckBox.Location = new System.Drawing.Point(64, 56);
+			this.combineCheckBox.Name = "combineCheckBox";
+			this.combineCheckBox.Size = new System.Drawing.Size(72, 16);
+			this.combineCheckBox.TabIndex = 11;
+			this.combineCheckBox.Text = "Combine";
+			this.combineCheckBox.CheckedChanged += new System.EventHandler(this.combineCheckBox_CheckedChanged);
 			// 
 			// ShftAndCombControl
 			// 
-			this.Controls.Add(this.evalOnlyCheckBox);
+			this.Controls.Add(this.combineCheckBox);
 			this.Controls.Add(this.label2);
 			this.Controls.Add(this.evalUpDown);
 			this.Controls.Add(this.label1);
@@ -179,10 +179,10 @@ namespace Valvinex.Controls
 			return base.Name;
 		}
 
-		private void evalOnlyCheckBox_CheckedChanged(object sender, System.EventArgs e)
+		private void combineCheckBox_CheckedChanged(object sender, System.EventArgs e)
 		{
 			if (sac != null)
-				sac.EvalOnly = !evalOnlyCheckBox.Checked;
+				sac.EvalOnly = !combineCheckBox.Checked;
 		}
 
 		#region IGetIProc Members

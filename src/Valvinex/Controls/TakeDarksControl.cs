@@ -266,20 +266,19 @@ namespace Valvinex.Controls
 			}
 			else
 			{
-				// tt is in seconds here, so hh holds whole minutes and mm leftover seconds.
-				// Example: tt = 3725 gives hh = 62, mm = 5, then dd = 1, hh = 2, shown as
-				// "1:02:05".
-				int hh = (Int32)(tt/60);
-				int mm = (Int32)(tt-(hh*60));
-				if(hh < 60)
+				// Example: tt = 3725 seconds gives mins = 62, secs = 5, then hrs = 1, mins = 2, shown
+				// as "1:02:05".
+				int mins = (Int32)(tt/60);
+				int secs = (Int32)(tt-(mins*60));
+				if(mins < 60)
 				{
-					timeLabel.Text = String.Format("{0}:{1} Total Time", hh.ToString(), mm.ToString("00"));
+					timeLabel.Text = String.Format("{0}:{1} Total Time", mins.ToString(), secs.ToString("00"));
 				}
 				else
 				{
-					int dd = hh/60;
-					hh -= dd*60;
-					timeLabel.Text = String.Format("{0}:{1}:{2} Total Time", dd.ToString(), hh.ToString("00"), mm.ToString("00"));
+					int hrs = mins/60;
+					mins -= hrs*60;
+					timeLabel.Text = String.Format("{0}:{1}:{2} Total Time", hrs.ToString(), mins.ToString("00"), secs.ToString("00"));
 				}
 			}
 		}
