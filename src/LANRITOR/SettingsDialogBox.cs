@@ -475,8 +475,7 @@ namespace LANRITOR
 			// kept.
 			OpenFileDialog dir = new OpenFileDialog();
 			dir.InitialDirectory = ImageDirTextBox.Text;
-			DialogResult OK = dir.ShowDialog();
-			if (OK == DialogResult.OK)
+			if (dir.ShowDialog() == DialogResult.OK)
 			{
 				ImageDirTextBox.Text = Path.GetDirectoryName(dir.FileName);
 				// Runs the same trimming and character check as typing in the box would.
@@ -488,8 +487,7 @@ namespace LANRITOR
 		{
 			OpenFileDialog dir = new OpenFileDialog();
 			dir.InitialDirectory = DarkFramesTextBox.Text;
-			DialogResult OK = dir.ShowDialog();
-			if (OK == DialogResult.OK)
+			if (dir.ShowDialog() == DialogResult.OK)
 			{
 				DarkFramesTextBox.Text = Path.GetDirectoryName(dir.FileName);
 				DarkFramesTextBox_Leave(null,null);

@@ -445,7 +445,7 @@ namespace Valvinex.Controls {
                     // With an image loaded, the range always runs from 0 to the image's maximum
                     // intensity.
                     if (this.theImage != null) {
-                        this.theMax = (int)this.theImage.MaxIntensity;
+                        this.theMax = this.theImage.MaxIntensity;
                         this.theMin = 0;
                     }
                     if (this.loStretchNum < this.theMin) {

@@ -1033,9 +1033,9 @@ namespace Valvinex.Imaging
 					hist.InitProcess();
 					if(image!=null) // if we have already an image stored do the data processing to let the histogram update immediately
 					{
-						this.hist.TheMax = (int) image.MaxIntensity;
-						this.hist.LoStretchNum = (int) image.LoStretch;
-						this.hist.HiStretchNum = (int) image.HiStretch;
+						this.hist.TheMax = image.MaxIntensity;
+						this.hist.LoStretchNum = image.LoStretch;
+						this.hist.HiStretchNum = image.HiStretch;
 						this.hist.Gamma = image.Gamma;
 						this.hist.AutoStretchValue = image.AutoStretchVal;
 						this.hist.AutoStretch = image.AutoStretch;
@@ -1074,9 +1074,9 @@ namespace Valvinex.Imaging
 		private void SetStretchVals(ref StretchVals vals, ValvinexImage image)
 		{
 			vals.Initialized = true;
-			vals.MaxIntensity = (int) image.MaxIntensity;
-			vals.HiStretch = (int) image.HiStretch;
-			vals.LoStretch = (int) image.LoStretch;
+			vals.MaxIntensity = image.MaxIntensity;
+			vals.HiStretch = image.HiStretch;
+			vals.LoStretch = image.LoStretch;
 			vals.Gamma = image.Gamma;
 			vals.AutoStretch = image.AutoStretch;
 			vals.AutoStretchVal = image.AutoStretchVal;
@@ -1151,11 +1151,11 @@ namespace Valvinex.Imaging
 				HistogramDisplay hd = (HistogramDisplay) source;
 				if(liveSelected)
 				{
-					SetStretchVals(ref LiveStretchVals, (HistogramDisplay)source);
+					SetStretchVals(ref LiveStretchVals, hd);
 				}
 				else if (currentImageSelected)
 				{
-					SetStretchVals(ref CurrentStretchVals, (HistogramDisplay)source);
+					SetStretchVals(ref CurrentStretchVals, hd);
 				}
 			}
 
@@ -1256,7 +1256,7 @@ namespace Valvinex.Imaging
 			ImageBox.SuspendLayout();
 			ImageBox.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)));
 			ImageBox.Cursor = System.Windows.Forms.Cursors.Cross;
-			ImageBox.Name = (string)(ObjName+"PictureBox");
+			ImageBox.Name = ObjName+"PictureBox";
 			if(pic!=null)
 				ImageBox.Size = new System.Drawing.Size(pic.Width, pic.Height);
 			else
@@ -1463,9 +1463,9 @@ namespace Valvinex.Imaging
 				{	
 					try
 					{						
-						// Only file types whose enum value is below 5 are served. Any other type
-						// falls through and reports that no image is available.
-						if((int)settings.FileType < 5)			// if the images do not need a conversion
+						// Only the bitmap file types, those before float32, are served. Any other
+						// type falls through and reports that no image is available.
+						if(settings.FileType < ValvinexImage.FileType.float32)			// if the images do not need a conversion
 						{											// used for faster remote live screening
 							lastCurrentImage.ConvToBitmap(ref remBitmap);
 							remBitmap.Save(filename,convertFT(settings.FileType));
